@@ -609,12 +609,6 @@ namespace IsolineSegmentation
         CONE
     }
 
-    public enum ComponentType
-    {
-        Meta = 0, 
-        Sub
-    }
-
     public enum ComponentEdgeType
     {
         Symmetry = 0,

@@ -42,7 +42,7 @@ namespace JitterDemo
 
             // Heights sin(0.1a)·cos(0.1b)·3 lie in −3..3 and repeat about every 63 samples
             // (2π/0.1).
-            primitive = new JitterDemo.Primitives3D.TerrainPrimitive(GraphicsDevice, 
+            primitive = new Primitives3D.TerrainPrimitive(GraphicsDevice, 
                 delegate(int a, int b) { return (float)(System.Math.Sin(a * 0.1f) * System.Math.Cos(b * 0.1f)) * 3.0f; }
                 );
 

@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Microsoft.Xna.Framework;
 
 using Emgu.CV;
 using Emgu.CV.Structure;
-using Emgu.CV.GPU;
-using Emgu.CV.UI;
 
-using Anntoations;
-using MyMathLibrary;
 using MyGeometry;
 
 namespace SmartArrangement

@@ -7,6 +7,9 @@ namespace SmartArrangement
         public Vector3d o, x, y, z;
         public Matrix3d R_inv = null;
 
+        // The rotation whose columns are the axes x, y and z.
+        public Matrix3d XYZFrame { get { return R_inv; } }
+
         /// <summary>
         /// GetPointLocalCoord projects with dot products, so x, y and z must be orthonormal for it
         /// to invert GetPointSpaceCoord.

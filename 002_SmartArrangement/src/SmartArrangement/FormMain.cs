@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using MyGeometry;
-using MyGeometry.Cutters;
 using Emgu.CV;
 using System.Runtime.Serialization.Formatters.Binary;
-using MyGeometry.StructureGraph;
 using Accord.Statistics.Analysis;
 using Accord.Statistics;
 

@@ -8,8 +8,6 @@ using HeuristicLab.Data;
 using HeuristicLab.Analysis;
 using System.IO;
 
-using Accord.Statistics.Distributions.Multivariate;
-using Accord.Statistics.Distributions.Fitting;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using Tao.Platform.Windows;
@@ -57,7 +55,8 @@ namespace SmartArrangement
             AddRelationGraphEdge,
             AddEraseSlotPoints,
             SelectCuboidMeshComponent,
-            SplitCuboidComponent
+            SplitCuboidComponent,
+            FindSharpConcaveFurtherPoints
         }
 
         /// <summary>

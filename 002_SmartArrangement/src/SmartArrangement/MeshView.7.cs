@@ -4,12 +4,9 @@ using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 
 using MyGeometry;
 
-using Accord.Statistics.Distributions.DensityKernels;
 
 
 using HeuristicLab.Analysis;

@@ -10,12 +10,8 @@ using Tao.OpenGl;
 
 using MyGeometry;
 using Emgu.CV;
-using Emgu.CV.Util;
 using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
-using Emgu.CV.UI;
-using Emgu.CV.VideoSurveillance;
-using Emgu.CV.XFeatures2D;
 
 
 using MRFWrapper;

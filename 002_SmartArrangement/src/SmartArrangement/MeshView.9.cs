@@ -9,10 +9,8 @@ using System.Diagnostics;
 using Tao.Platform.Windows;
 using Tao.OpenGl;
 using MyGeometry;
-using Accord.Statistics.Distributions;
 using HeuristicLab.Data;
 using System.IO;
-using DataTable = HeuristicLab.Analysis.DataTable;
 
 
 namespace SmartArrangement

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using MyGeometry;
-using MyGeometry.Fitting;
 using Tao.OpenGl;
 using Tao.Platform.Windows;
 

@@ -19,14 +19,10 @@ namespace SmartArrangement{
 
 	using Emgu.CV;
 	using Emgu.CV.Structure;
-	using Emgu.CV.Util;
-	using Emgu.CV.GPU;
 
     using HeuristicLab.Data;
 	
-    using MRFSolver;
     using MRFWrapper;
-    using MCMCOptimization;
 
     public partial class MeshView : SimpleOpenGlControl {
         private double scaleRatio;

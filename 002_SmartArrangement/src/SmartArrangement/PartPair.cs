@@ -1,7 +1,6 @@
 using System;
 
 using MyGeometry;
-using MyMathLibrary;
 
 //the PartPair will replace the actual pa and contains detailed contact areas
 namespace SmartArrangement

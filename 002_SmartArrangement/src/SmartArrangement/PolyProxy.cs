@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MyGeometry;
-using ClosedNURBS;
 using Emgu.CV.Structure;
 
 

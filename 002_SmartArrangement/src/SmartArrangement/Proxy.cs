@@ -1,7 +1,4 @@
 using System;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using SmartArrangement;
 using System.Collections.Generic;
 using MyGeometry;

@@ -9,6 +9,8 @@ namespace SmartArrangement
         public List<VisGraphNode> nodes = null;
         public List<VisGraphEdge> edges = null;
 
+        public VisGraph() { }
+
         public VisGraph(List<VisGraphNode> _nodes, List<VisGraphEdge> _edges)
         {
             this.nodes = _nodes;

@@ -61,7 +61,7 @@ namespace SmartArrangement
                 PolyProxy proxy = component.proxy;
                 if (proxy != null)
                 {
-                    if (proxy.type == ProxyType.BOX)
+                    if (proxy.type == ProxyType.CUBOID)
                     {
                         // Any other proxy type leaves shape null, and that null goes into the
                         // RigidBody.

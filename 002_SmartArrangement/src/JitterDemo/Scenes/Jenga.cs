@@ -1,7 +1,6 @@
 using Jitter.Collision.Shapes;
 using Jitter.Dynamics.Constraints;
 using Jitter.LinearMath;
-using Jitter.Serialization;
 using Jitter.Dynamics;
 
 namespace JitterDemo.Scenes

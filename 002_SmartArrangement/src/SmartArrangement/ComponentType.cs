@@ -1,0 +1,8 @@
+namespace SmartArrangement
+{
+    public enum ComponentType
+    {
+        Meta = 0, 
+        Sub
+    }
+}

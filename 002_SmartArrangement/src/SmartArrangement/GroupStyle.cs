@@ -1,0 +1,7 @@
+namespace SmartArrangement
+{
+    public enum GroupStyle
+    {
+        None
+    }
+}

@@ -19,12 +19,24 @@ namespace SmartArrangement.Tests
 
         public ProgramFixture()
         {
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // A fresh copy of the output folder's database, so that saving jobs start alike each run.
+            string work = Path.Combine(Path.GetTempPath(), "SmartArrangement.Tests." + Guid.NewGuid().ToString("N"));
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(work, "data"));
+            Directory.SetCurrentDirectory(work);
             Form = new FormMain();
             typeof(Program).GetField("formMain", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Form);
             View = (MeshView)Get(Form, "meshView");
             Form.Show();
             Application.DoEvents();
+        }
+
+        static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string f in Directory.GetFiles(from))
+                File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+            foreach (string d in Directory.GetDirectories(from))
+                CopyFolder(d, Path.Combine(to, Path.GetFileName(d)));
         }
 
         public static object Get(object target, string field)

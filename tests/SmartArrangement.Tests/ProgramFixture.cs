@@ -54,6 +54,29 @@ namespace SmartArrangement.Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Answers the next modal window the program opens (a FormInput, a message box, a file
+        /// dialog's form): edit gets the window, then it closes with the given result.
+        /// </summary>
+        public void AnswerNextDialog(DialogResult result, Action<Form> edit = null)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal && f.Visible)
+                    {
+                        timer.Stop();
+                        timer.Dispose();
+                        if (edit != null) edit(f);
+                        f.DialogResult = result;
+                        return;
+                    }
+            };
+            timer.Start();
+        }
+
         public void Dispose()
         {
             Form.Close();

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace IsolineSegmentation
+namespace SmartArrangement
 {
     public static class ImageResizer
     {      

@@ -496,7 +496,7 @@ namespace SmartArrangement
                         alglib.kdtreequeryresultsx(tree, ref tempR);
                         alglib.kdtreequeryresultstags(tree, ref tempTag);
 
-                        for (j = 0; j < numNeighbors; ++j)
+                        for (j = 0; j < numNeighbor; ++j)
                         {
                             var neighborSubset = meshComponents[vertexTagMap[tempTag[j]]];
                             if (neighborSubset == subset)

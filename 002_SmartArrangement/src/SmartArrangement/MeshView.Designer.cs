@@ -112,6 +112,7 @@ namespace SmartArrangement
             Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
             Gl.glEnable(Gl.GL_LIGHTING);
             Gl.glEnable(Gl.GL_NORMALIZE);
+            Gl.glEnable(Gl.GL_COLOR_MATERIAL);
             fixed (double* pv = m.VertexPos, pn = m.FaceNormal)
             fixed (int* pf = m.FaceIndex)
             {
@@ -129,6 +130,7 @@ namespace SmartArrangement
                 }
                 Gl.glEnd();
             }
+            Gl.glDisable(Gl.GL_COLOR_MATERIAL);
             Gl.glDisable(Gl.GL_LIGHTING);
         }
 

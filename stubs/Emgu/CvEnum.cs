@@ -11,8 +11,8 @@ namespace Emgu.CV.CvEnum
     /// <summary>How <see cref="Emgu.CV.Image{TColor, TDepth}.Flip"/> flips an image.</summary>
     public enum FLIP
     {
-        /// <summary>Mirror left to right (around the vertical axis): column x goes to column width-1-x.</summary>
-        HORIZONTAL = 1,
+        /// <summary>Turn upside down (around the horizontal axis): row y goes to row height-1-y.</summary>
+        VERTICAL = 2,
     }
 
     /// <summary>Order of the points of a convex hull, with x to the right and y upwards.</summary>

@@ -114,7 +114,7 @@ namespace Emgu.CV
         /// <summary>A new image holding this one flipped; this image is left as it is.</summary>
         public Image<TColor, TDepth> Flip(FLIP flipType)
         {
-            if (flipType != FLIP.HORIZONTAL)
+            if (flipType != FLIP.VERTICAL)
                 throw new NotSupportedException("Flip type " + flipType);
             var result = new Image<TColor, TDepth>(Width, Height);
             for (int y = 0; y < Height; y++)
@@ -122,7 +122,7 @@ namespace Emgu.CV
                 for (int x = 0; x < Width; x++)
                 {
                     int from = Offset(y, x);
-                    int to = result.Offset(y, Width - 1 - x);
+                    int to = result.Offset(Height - 1 - y, x);
                     result._data[to] = _data[from];
                     result._data[to + 1] = _data[from + 1];
                     result._data[to + 2] = _data[from + 2];

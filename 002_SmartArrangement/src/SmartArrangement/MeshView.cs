@@ -892,7 +892,7 @@ namespace SmartArrangement{
             Image<Bgr, byte> targetframe = new Image<Bgr, byte>(w, h);
             targetframe.Bytes = pixels;
             // Flip returns a new image, so the result must be reassigned before saving.
-            targetframe = targetframe.Flip(Emgu.CV.CvEnum.FLIP.HORIZONTAL);
+            targetframe = targetframe.Flip(Emgu.CV.CvEnum.FLIP.VERTICAL);
             targetframe.Save(file);
             Program.OutputText("saved screen cap file to " + file,true);
         }

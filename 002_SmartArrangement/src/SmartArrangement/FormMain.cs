@@ -362,7 +362,7 @@ namespace SmartArrangement
 					break;
 				case Keys.F3:
 
-					meshView.CurrentMode = MeshView.EnumOperationMode.Picking;  // set to compute candidate process
+					meshView.CurrentMode = MeshView.EnumOperationMode.ComponentGrouping;
 
 					break;
 				case Keys.F4:
@@ -584,7 +584,7 @@ namespace SmartArrangement
 
 
 				String n = Path.GetFileName(filename);
-				int lstindex = filename.LastIndexOf('\\');
+				int lstindex = filename.LastIndexOfAny(new char[] { '\\', '/' });
 				// Keeps the file name including its extension. Example: "C:\\m\\chair.obj" gives
 				// "chair.obj". The direct-save button appends ".obj" to this name and writes to
 				// the current directory.

@@ -993,7 +993,7 @@ namespace SmartArrangement
             LocateMesh2Ground();
 
             string filename = meshRecord.Filename;
-            int index = filename.LastIndexOf('\\');
+            int index = filename.LastIndexOfAny(new char[] { '\\', '/' });
             filename = filename.Substring(index + 1, filename.Length - index - 4 - 1);
             filename = ".\\data\\components\\" + filename;
 

@@ -78,9 +78,9 @@ namespace SmartArrangement
 	  StreamWriter sw = new StreamWriter(filename);
 	  string meshfile = meshRecord.Filename;
 	    // Keeps only the file name and rebases it under .\data\components, e.g. "C:\m\chair.obj"
-	    // becomes ".\data\components\chair.obj". With no backslash, LastIndexOf gives -1 and the
+	    // becomes ".\data\components\chair.obj". With no backslash or slash, LastIndexOfAny gives -1 and the
 	    // whole name is kept.
-	    int pos = meshfile.LastIndexOf('\\');
+	    int pos = meshfile.LastIndexOfAny(new char[] { '\\', '/' });
 	    meshfile = meshfile.Substring(pos+1,meshfile.Length-pos-1);
 	  meshfile = ".\\data\\components\\" + meshfile;
 

@@ -283,7 +283,7 @@ namespace SmartArrangement
                 Vector3d axisu = new Vector3d(planeNror.y, -planeNror.x, 0).Normalize();
                 if (planeNror.x == 0 && planeNror.y == 0) axisu = new Vector3d(0, 1, 0);
                 Vector3d axisv = axisu.Cross(planeNror).Normalize();
-                Matrix3d axismat = new Matrix3d(axisv, axisu, planeNror);
+                Matrix3d axismat = new Matrix3d(axisv, axisu, planeNror).Transpose();
                 List<double> localpts = new List<double>();
                 foreach (Vector3d p in samplepts)
                 {
@@ -421,7 +421,7 @@ namespace SmartArrangement
                     Vector3d axisu = new Vector3d(planeNror.y, -planeNror.x, 0).Normalize();
                     if (planeNror.x == 0 && planeNror.y == 0) axisu = new Vector3d(0, 1, 0);
                     Vector3d axisv = axisu.Cross(planeNror);
-                    Matrix3d axismat = new Matrix3d(axisv, axisu, planeNror);
+                    Matrix3d axismat = new Matrix3d(axisv, axisu, planeNror).Transpose();
                     List<double> localpts = new List<double>();
                     foreach (Vector3d p in samplepts)
                     {

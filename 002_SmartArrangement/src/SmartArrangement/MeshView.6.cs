@@ -250,7 +250,7 @@ namespace SmartArrangement
             this.componentGraph = new ComponentGraph();
             string fullname = this.meshRecord.Filename;
             // meshfile to be loaded...
-            int k = fullname.LastIndexOf('\\');
+            int k = fullname.LastIndexOfAny(new char[] { '\\', '/' });
             string shortname = fullname.Substring(k + 1, fullname.Length - k - 1);
             this.componentGraph.meshfile = ".\\data\\components\\" + shortname;
             // find out the prefix to write
@@ -419,6 +419,7 @@ namespace SmartArrangement
                 infile.Close();
             }
             this.currgraph = g;
+            this.meshComponents = g.meshComponents;
         }
 
         #region Geometry Modification

@@ -1155,6 +1155,7 @@ namespace SmartArrangement
 		private void toolStripButtonEraseSlotPoint_Click(object sender, EventArgs e)
 		{
 			meshView.StartSimulation();
+			timerSimulator.Start();
 		}
 
 		private void toolStripButtonShowHideEdges_Click(object sender, EventArgs e)

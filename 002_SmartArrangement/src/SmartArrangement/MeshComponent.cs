@@ -46,6 +46,7 @@ namespace SmartArrangement
             vertexIndex = vindex.ToArray();
             vertexPos = vpos.ToArray();
             faceIndex = findex.ToArray();
+            vertexCount = vertexPos.Length / 3;
         }
 
         public MeshComponent(int[] vindex, double[] vpos, int[] findex)
@@ -53,6 +54,7 @@ namespace SmartArrangement
             vertexIndex = vindex;
             vertexPos = vpos;
             faceIndex = findex;
+            vertexCount = vertexPos.Length / 3;
         }
 
         public MeshComponent(Mesh m)

@@ -417,6 +417,7 @@ namespace SmartArrangement
                     
                     Matrix4d mtr = Matrix4d.TranslationMatrix(spnode.pos);
                     m.Transform(mtr);
+                    m.UpdateVertexPos();
                     spnode.meshComponent = new MeshComponent(m);
                     spnode.meshComponent.node = spnode;
                     spnode.meshComponent.name = spnode.name;

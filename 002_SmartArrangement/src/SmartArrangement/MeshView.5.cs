@@ -248,10 +248,8 @@ namespace SmartArrangement
             if (simulator == null)
             {
                 simulator = new PhysicsSimulator();
-                // The ground is added before Initialize and BuildScene, in that order, so the
-                // scene is built with the ground already in place.
+                // The constructor has made the world; the ground goes in before BuildScene.
                 simulator.AddGround(new Vector3d(0, -0.5, 0));
-                simulator.Initialize();
                 simulator.BuildScene(currgraph.meshComponents,currgraph.contacts);
             }
             // Each call advances the simulation by one fixed 0.01 step and redraws.

@@ -591,6 +591,14 @@ namespace MyGeometry
         }
 
         /// <summary>
+        /// Takes the current positions as the rest positions that TransformFromOld maps.
+        /// </summary>
+        public void UpdateVertexPos()
+        {
+            oldVertexPos = (double[])VertexPos.Clone();
+        }
+
+        /// <summary>
         /// Translates the mesh so that its bounding-box centre is at the origin.
         /// </summary>
         public void MoveToCenter()

@@ -64,8 +64,8 @@ namespace SmartArrangement
                     if (proxy.type == ProxyType.CUBOID)
                     {
                         // Any other proxy type leaves shape null, and that null goes into the
-                        // RigidBody.
-                        shape = new BoxShape(ZConversion.ToJitterVector(proxy.scale));
+                        // RigidBody. The fitted scale holds half-extents; BoxShape takes full lengths.
+                        shape = new BoxShape(ZConversion.ToJitterVector(proxy.scale * 2));
                     }
                     else if (proxy.type == ProxyType.CYLINDER)
                     {

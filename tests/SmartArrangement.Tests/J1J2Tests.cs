@@ -43,28 +43,11 @@ namespace SmartArrangement.Tests
             return path;
         }
 
-        /// <summary>Types the file name into the next file dialog and presses its Open/Save button.</summary>
-        void Choose(string file)
-        {
-            app.AnswerNextDialog(DialogResult.OK, f =>
-            {
-                f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                f.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
-            });
-        }
-
         MeshRecord Open(string file)
         {
-            Choose(file);
+            app.AnswerNextFileDialog(file);
             app.Click("toolStripButtonOpenFile_Click");
             return app.View.MeshRecord;
-        }
-
-        void Drag(int x0, int y0, int x1, int y1)
-        {
-            foreach (var step in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
-                typeof(MeshView).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.View,
-                    new object[] { new MouseEventArgs(MouseButtons.Left, 1, step == "OnMouseDown" ? x0 : x1, step == "OnMouseDown" ? y0 : y1, 0) });
         }
 
         double[] Camera()
@@ -87,7 +70,7 @@ namespace SmartArrangement.Tests
 
             app.Click("SwitchXY_Click");
             string saved = Path.Combine(dir, "turned.obj");
-            Choose(saved);
+            app.AnswerNextFileDialog(saved);
             app.Click("meshToolStripMenuItem_Click");
             Mesh back;
             using (StreamReader sr = new StreamReader(saved)) back = new Mesh(sr, "obj");
@@ -129,29 +112,29 @@ namespace SmartArrangement.Tests
             app.Click("toolStripButtonViewTool_Click");
             double[] cam = Camera();
             string file = Path.Combine(dir, "view.cam");
-            Choose(file);
+            app.AnswerNextFileDialog(file);
             app.Click("toolStripButtonSaveCamera_Click");
             Assert.Equal(16, File.ReadAllLines(file).Length);
 
-            Drag(300, 300, 360, 250);
+            app.Drag(300, 300, 360, 250);
             Assert.NotEqual(cam, Camera());
-            Choose(file);
+            app.AnswerNextFileDialog(file);
             app.Click("toolStripButtonLoadCamera_Click");
             // the file holds each entry as text of 15 digits
             Assert.Equal(cam.Select(v => Math.Round(v, 9)), Camera().Select(v => Math.Round(v, 9)));
 
             // a file not named .cam is written empty, and reading it leaves the view as it is
             string txt = Path.Combine(dir, "view.txt");
-            Choose(txt);
+            app.AnswerNextFileDialog(txt);
             app.Click("toolStripButtonSaveCamera_Click");
             Assert.Equal("", File.ReadAllText(txt));
-            Drag(300, 300, 360, 250);
+            app.Drag(300, 300, 360, 250);
             double[] turned = Camera();
-            Choose(txt);
+            app.AnswerNextFileDialog(txt);
             app.Click("toolStripButtonLoadCamera_Click");
             Assert.Equal(turned, Camera());
 
-            Choose(file);
+            app.AnswerNextFileDialog(file);
             app.Click("toolStripButtonLoadCamera_Click");
             app.Form.SetMode(mode);
         }
@@ -160,7 +143,7 @@ namespace SmartArrangement.Tests
         public void ColorSchemeFileReplacesTheViewsColoursThroughItsPalette()
         {
             string saved = Path.Combine(dir, "start.clr");
-            Choose(saved);
+            app.AnswerNextFileDialog(saved);
             app.Click("toolStripButtonSaveColroScheme_Click");
             string[] lines = File.ReadAllLines(saved);
             Assert.Equal(MeshView.colorMall.Length + 1, lines.Length);
@@ -168,12 +151,12 @@ namespace SmartArrangement.Tests
             Assert.Equal(first.R + " " + first.G + " " + first.B, lines[1]);
 
             lines[1] = "1 2 3";
-            Choose(Write("mine.clr", string.Join("\n", lines)));
+            app.AnswerNextFileDialog(Write("mine.clr", string.Join("\n", lines)));
             app.Click("toolStripButtonLoadColorScheme_Click");
             Assert.Equal(Color.FromArgb(1, 2, 3), MeshView.colorMall[0]);
             Assert.Same(MeshView.colorMall, app.View.colorpalette.COLORMALL);
 
-            Choose(saved);
+            app.AnswerNextFileDialog(saved);
             app.Click("toolStripButtonLoadColorScheme_Click");
             Assert.Equal(first, MeshView.colorMall[0]);
         }

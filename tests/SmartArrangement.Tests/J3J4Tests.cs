@@ -40,15 +40,14 @@ namespace SmartArrangement.Tests
             string groups = File.Exists("data/componentGroupInfo.txt") ? File.ReadAllText("data/componentGroupInfo.txt") : null;
             try
             {
-                app.AnswerNextDialog(DialogResult.OK, f => ChooseFile(f, obj));
+                app.AnswerNextFileDialog(obj);
                 app.Click("toolStripButtonOpenFile_Click");
                 Assert.Equal(2, v.meshComponents.Count);
 
                 // F3 takes the Pick Tool; a rectangle over the whole view picks both parts
                 typeof(FormMain).GetMethod("FormMain_KeyUp", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(app.Form, new object[] { app.Form, new KeyEventArgs(Keys.F3) });
-                Mouse(v, "OnMouseDown", 0, 0);
-                Mouse(v, "OnMouseUp", v.Width - 1, v.Height - 1);
+                app.Drag(0, 0, v.Width - 1, v.Height - 1);
                 Assert.Equal(2, v.selectedMeshComponents.Count);
                 app.AnswerNextDialog(DialogResult.OK, f => ((ComponentSaveOptions)Grid(f)).ComponentName = "part");
                 app.Click("toolStripMenuItem2_Click");
@@ -163,23 +162,6 @@ namespace SmartArrangement.Tests
         static object Grid(Form f)
         {
             return f.Controls.OfType<PropertyGrid>().First().SelectedObject;
-        }
-
-        static void Mouse(MeshView v, string handler, int x, int y)
-        {
-            typeof(MeshView).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(v, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
-        }
-
-        // Types the path into the file dialog's name box and presses its Open button.
-        static void ChooseFile(Form f, string path)
-        {
-            List<Control> all = new List<Control>();
-            Action<Control> walk = null;
-            walk = c => { all.Add(c); foreach (Control k in c.Controls) walk(k); };
-            walk(f);
-            all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-            all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
         }
     }
 }

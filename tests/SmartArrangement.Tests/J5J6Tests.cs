@@ -38,7 +38,7 @@ namespace SmartArrangement.Tests
             MeshView.ComputeGraphNodeFunctionalities();
             foreach (ComponentGraph g in MeshView.spatialgraphs) { v.FindGroundTouching(g); v.FindRepetitions(g); v.BuildMetaComponents(g); }
             // the whole models GetGraphs reads from D:\Data\Model Meshes\man_made\all_models\<class>\
-            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
+            ProgramFixture.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
             Directory.CreateDirectory("res/CHAIR");
             try
             {
@@ -115,13 +115,6 @@ namespace SmartArrangement.Tests
                     if (pick(b.GetPixel(x, y))) { sum += y; n++; }
             Assert.True(n > 0);
             return sum / n;
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            foreach (string d in Directory.GetDirectories(from)) Copy(d, Path.Combine(to, Path.GetFileName(d)));
         }
     }
 }

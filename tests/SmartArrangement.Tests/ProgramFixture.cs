@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -30,7 +32,7 @@ namespace SmartArrangement.Tests
             Application.DoEvents();
         }
 
-        static void CopyFolder(string from, string to)
+        public static void CopyFolder(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string f in Directory.GetFiles(from))
@@ -75,6 +77,32 @@ namespace SmartArrangement.Tests
                     }
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// A left-button drag over the view from (x0, y0) to (x1, y1), in window pixels.
+        /// </summary>
+        public void Drag(int x0, int y0, int x1, int y1)
+        {
+            foreach (var step in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
+                typeof(MeshView).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View,
+                    new object[] { new MouseEventArgs(MouseButtons.Left, 1, step == "OnMouseDown" ? x0 : x1, step == "OnMouseDown" ? y0 : y1, 0) });
+        }
+
+        /// <summary>
+        /// Types the path into the next file dialog's name box and presses its Open or Save button.
+        /// </summary>
+        public void AnswerNextFileDialog(string path)
+        {
+            AnswerNextDialog(DialogResult.OK, f =>
+            {
+                List<Control> all = new List<Control>();
+                Action<Control> walk = null;
+                walk = c => { all.Add(c); foreach (Control k in c.Controls) walk(k); };
+                walk(f);
+                all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
+            });
         }
 
         public void Dispose()

@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Tao.Platform.Windows;
-using HeuristicLab.Data;
-using HeuristicLab.Analysis;
 
 namespace SmartArrangement
 {

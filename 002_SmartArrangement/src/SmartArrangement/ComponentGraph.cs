@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using Emgu.CV;
 using Emgu.CV.Structure;
 
 using MyGeometry;

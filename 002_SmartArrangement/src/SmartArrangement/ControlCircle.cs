@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MyGeometry;
-using Jitter.LinearMath;
 
 using Jitter.Collision.Shapes;
 

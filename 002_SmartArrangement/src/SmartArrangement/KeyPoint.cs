@@ -1,5 +1,4 @@
 using MyGeometry;
-using Jitter.LinearMath;
 
 using Jitter.Collision.Shapes;
 

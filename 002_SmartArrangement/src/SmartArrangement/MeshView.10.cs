@@ -5,7 +5,6 @@ using Tao.OpenGl;
 using Tao.Platform.Windows;
 using MyGeometry;
 using System.Collections.Generic;
-using Jitter;
 using Jitter.Collision;
 using Jitter.Dynamics;
 using Jitter.LinearMath;
@@ -17,7 +16,6 @@ using HeuristicLab.Data;
 using HeuristicLab.Analysis;
 using MathNet.Numerics;
 using Emgu.CV;
-using Emgu.CV.Structure;
 using System.Numerics;
 using MRFWrapper;
 

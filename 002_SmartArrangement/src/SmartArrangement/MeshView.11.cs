@@ -4,11 +4,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using Tao.OpenGl;
 
-using HeuristicLab.Data;
 using HeuristicLab.Analysis;
 using System.IO;
 
-using Emgu.CV;
 using Emgu.CV.Structure;
 using Tao.Platform.Windows;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Tao.Platform.Windows;
 using Tao.OpenGl;
-using Emgu.CV;
 using Emgu.CV.Structure;
 using Drawing = System.Drawing;
 using MyGeometry;

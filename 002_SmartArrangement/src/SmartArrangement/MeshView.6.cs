@@ -12,7 +12,6 @@ using MyGeometry;
 using Tao.OpenGl;
 using Tao.Platform.Windows;
 
-using Jitter;
 using Jitter.Dynamics;
 using Jitter.Collision;
 using Jitter.LinearMath;

@@ -9,7 +9,6 @@ using MyGeometry;
 
 
 
-using HeuristicLab.Analysis;
 using HeuristicLab.Data;
 
 

@@ -9,7 +9,6 @@ using Tao.Platform.Windows;
 using Tao.OpenGl;
 
 using MyGeometry;
-using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
 

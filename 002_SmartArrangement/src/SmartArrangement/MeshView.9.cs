@@ -9,7 +9,6 @@ using System.Diagnostics;
 using Tao.Platform.Windows;
 using Tao.OpenGl;
 using MyGeometry;
-using HeuristicLab.Data;
 using System.IO;
 
 

@@ -11,7 +11,6 @@ namespace SmartArrangement{
 	using System.Windows.Forms;
 
 	using MyGeometry;
-	using Jitter;
 	using Jitter.Dynamics;
 	using Jitter.Collision;
 	using Jitter.LinearMath;
@@ -20,7 +19,6 @@ namespace SmartArrangement{
 	using Emgu.CV;
 	using Emgu.CV.Structure;
 
-    using HeuristicLab.Data;
 	
     using MRFWrapper;
 

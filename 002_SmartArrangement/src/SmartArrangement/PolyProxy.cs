@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MyGeometry;
-using Emgu.CV.Structure;
 
 
 namespace SmartArrangement

@@ -25,6 +25,11 @@ namespace SmartArrangement.Tests
             string work = Path.Combine(Path.GetTempPath(), "SmartArrangement.Tests." + Guid.NewGuid().ToString("N"));
             CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(work, "data"));
             Directory.SetCurrentDirectory(work);
+            // test.runsettings gives the tests a home of their own, where Mono's file dialog keeps its
+            // last folder (.mono); a last folder since deleted would stall the dialog, so each run starts without.
+            string home = Environment.GetEnvironmentVariable("HOME");
+            if (Path.GetFileName(home) == "SmartArrangement.Tests.home" && Directory.Exists(Path.Combine(home, ".mono")))
+                Directory.Delete(Path.Combine(home, ".mono"), true);
             Form = new FormMain();
             typeof(Program).GetField("formMain", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Form);
             View = (MeshView)Get(Form, "meshView");

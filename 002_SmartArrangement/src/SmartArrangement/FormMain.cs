@@ -1414,7 +1414,7 @@ namespace SmartArrangement
 
 		private void toolStripButtonGeneratePASPAImages_Click(object sender, EventArgs e)
 		{
-			meshView.GenerateSegmentationSequence();
+			meshView.GeneratePASPASequence();
 			this.meshView.Refresh();
 		}
 

@@ -172,6 +172,9 @@ namespace SmartArrangement
                 LoadMeshComponentsforGraph(graph);
                 segnum += graph.original_nodes.Count;
             }
+            // The view shows the current graph, not the last whole model loaded above.
+            meshRecord = null;
+            currgraph = currentComponentGraph;
 
             // Integer division: the average segment count is truncated, e.g. 23 segments over 4
             // graphs prints 5.

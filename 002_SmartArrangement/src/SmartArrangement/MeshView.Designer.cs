@@ -76,6 +76,7 @@ namespace SmartArrangement
                 Gl.glDrawElements(Gl.GL_TRIANGLES, m.FaceCount * 3, Gl.GL_UNSIGNED_INT, new IntPtr((void*)ff));
             }
             Gl.glDisableClientState(Gl.GL_VERTEX_ARRAY);
+            Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
             Gl.glEnable(Gl.GL_CULL_FACE);
             Gl.glEnable(Gl.GL_LIGHTING);
         }

@@ -745,13 +745,16 @@ namespace SmartArrangement{
 
             if (meshRecord != null && meshRecord.Mesh != null) {
                 #region Render Mesh
-                DrawFlatShaded_Color(meshRecord.Mesh);
-                if (meshComponents != null) {
+                if (showModel)
+                    DrawFlatShaded_Color(meshRecord.Mesh);
+                if (meshComponents != null && showModel) {
                     foreach (MeshComponent mc in meshComponents) {
                         if(!ShowSolidMesh)
                             DrawTransparent(mc.mesh, colorMall[mc.colorIdx]);
                         else
                             DrawFlatShaded(mc.mesh, colorMall[mc.colorIdx]);
+                        if (showWireFrame)
+                            DrawWireframe(mc.mesh, Color.Green);
                     }
                 }
 
@@ -791,19 +794,45 @@ namespace SmartArrangement{
             }
             else {
                 #region Render scene
-                if (currgraph != null) {
+                if (showOriginalComponents && currentComponentGraph != null) {
+                    // The current graph's parts before simplification, as cut from its whole model.
+                    foreach (MeshComponent mc in currentComponentGraph.meshComponents) {
+                        if (!ShowSolidMesh)
+                            DrawTransparent(mc.mesh, colorMall[mc.colorIdx]);
+                        else
+                            DrawFlatShaded(mc.mesh, colorMall[mc.colorIdx]);
+                    }
+                }
+                else if (currgraph != null && showModel) {
 					int colorid=0;
+                    bool processed = currGraphs2Process != null && currGraphs2Process.Contains(currgraph);
                     foreach (ComponentGraphNode node in currgraph.nodes){
 						// Colours cycle by node order. Parts that touch the ground are drawn red
-						// regardless of their cycle colour.
+						// regardless of their cycle colour. The graphs that Get Graphs processes
+						// show the colours given to their nodes, or to their clusters.
 						Color meshColor = colorMall[colorid++%colorMall.Length];
-                        if(node.meshComponent.isgroundcontact)
+                        if (processed)
+                            meshColor = node.color;
+                        else if(node.meshComponent.isgroundcontact)
 							meshColor = Color.Red;
-                        if (!ShowSolidMesh) {
-                            DrawTransparent(node.meshComponent.mesh, meshColor);
-                        }
-                        else {
-                            DrawFlatShaded(node.meshComponent.mesh, meshColor);
+                        if (ShowClusterColor)
+                            meshColor = colorMall[node.clusterId % colorMall.Length];
+                        // The nodes of the current PA or SPA keep their colours, the others are drawn uncoloured.
+                        if ((ShowPA && currPA != null && !currPA.nodes.Contains(node))
+                            || (ShowSPA && currSPA != null && !currSPA.nodes.Contains(node)))
+                            meshColor = colorMall[DEFAULTCOLORINDEX];
+                        // A node merged by simplification draws the parts it was merged from.
+                        foreach (ComponentGraphNode leaf in node.GetLeafNodes()) {
+                            if (!ShowSolidMesh) {
+                                DrawTransparent(leaf.meshComponent.mesh, meshColor);
+                            }
+                            else {
+                                DrawFlatShaded(leaf.meshComponent.mesh, meshColor);
+                            }
+                            if (showWireFrame)
+                                DrawWireframe(leaf.meshComponent.mesh, Color.Green);
+                            if (ShowCuboidComponent && leaf.cuboidMeshComponent != null)
+                                DrawProxy_Transparent(leaf.cuboidMeshComponent.boundingBox, meshColor, 1f);
                         }
                     }
                     if (currgraph.contacts != null) {

@@ -72,7 +72,7 @@ namespace Jitter.Dynamics
             get { return IsStatic ? 0f : 1f / Math.Max(shape.Volume, 1e-9f); }
         }
 
-        /// <summary>Recomputes the world axis-aligned bounding box from the shape, orientation and position.</summary>
+        /// <summary>Recomputes the world axis-aligned bounding box from the shape, orientation and position (a cylinder's exactly).</summary>
         internal void UpdateBounds()
         {
             JVector lmin = shape.LocalMin, lmax = shape.LocalMax;
@@ -81,8 +81,10 @@ namespace Jitter.Dynamics
             JMatrix r = Orientation;
             JVector c = Position + JVector.Transform(centre, r);
             JVector e = new JVector();
+            CylinderShape cylinder = shape as CylinderShape;
             for (int col = 0; col < 3; col++)
-                e[col] = half.X * r.AbsAt(0, col) + half.Y * r.AbsAt(1, col) + half.Z * r.AbsAt(2, col);
+                e[col] = cylinder != null ? cylinder.HalfExtent(r.AbsAt(1, col))
+                    : half.X * r.AbsAt(0, col) + half.Y * r.AbsAt(1, col) + half.Z * r.AbsAt(2, col);
             BoundsMin = JVector.Sub(c, e);
             BoundsMax = c + e;
         }

@@ -57,12 +57,15 @@ namespace Jitter.Collision.Shapes
         }
     }
 
-    /// <summary>A cylinder along the local y axis.</summary>
+    /// <summary>A cylinder along the local y axis, so along its body's orientation.</summary>
     public class CylinderShape : Shape
     {
         readonly float height, radius;
 
         public CylinderShape(float height, float radius) { this.height = height; this.radius = radius; }
+
+        /// <summary>Half the cylinder's world extent along a world axis at cosine cos to its own axis.</summary>
+        internal float HalfExtent(float cos) { return 0.5f * height * cos + radius * (float)Math.Sqrt(Math.Max(0f, 1f - cos * cos)); }
 
         internal override JVector LocalMin { get { return new JVector(-radius, -0.5f * height, -radius); } }
         internal override JVector LocalMax { get { return new JVector(radius, 0.5f * height, radius); } }

@@ -106,6 +106,51 @@ namespace SmartArrangement.Tests
         }
 
         [Fact]
+        public void SimulationRestsTheLegsOnTheGroundAfterTheHeightBarMovedThem()
+        {
+            List<MeshComponent> comps = Chair(out int gindex);
+            var proxies = Proxies(comps);
+            TrackBar bar = (TrackBar)ProgramFixture.Get(app.Form, "trackBar1");
+            try
+            {
+                app.View.selectedMeshComponents.AddRange(new[] { comps[2], comps[3] });
+                bar.Value = 3;
+                app.Click("trackBar1_Scroll");
+                bar.Value = 0;
+                // up and back: the moved boxes' scale now holds full lengths, not half-extents
+                app.Click("trackBar1_Scroll");
+                Simulate();
+                foreach (MeshComponent leg in new[] { comps[2], comps[3] })
+                    Assert.InRange(leg.mesh.MinCoord().y, -0.5003, -0.4999);
+            }
+            finally
+            {
+                app.View.simulator = null;
+                Restore(comps, proxies, gindex);
+            }
+        }
+
+        [Fact]
+        public void SimulationRestsTheCarsWheelsOnTheGround()
+        {
+            List<MeshComponent> comps = Chair(out int gindex, 2);
+            var proxies = Proxies(comps);
+            try
+            {
+                Simulate();
+                // the wheels are cylinders of radius 0.0625 along z, 0.15 above the ground at the start;
+                // the body hanging on them presses them 0.0007 into it
+                foreach (MeshComponent wheels in new[] { comps[2], comps[3] })
+                    Assert.Equal(-0.5, wheels.mesh.MinCoord().y, 2);
+            }
+            finally
+            {
+                app.View.simulator = null;
+                Restore(comps, proxies, gindex);
+            }
+        }
+
+        [Fact]
         public void PhysicalDemoBuildsAndStepsEveryScene()
         {
             TextBox output = (TextBox)ProgramFixture.Get(app.Form, "textBoxOutputText");
@@ -137,12 +182,21 @@ namespace SmartArrangement.Tests
             }
         }
 
-        List<MeshComponent> Chair(out int gindex)
+        List<MeshComponent> Chair(out int gindex, int graph = 0)
         {
             gindex = app.View.gindex;
-            app.View.gindex = 0;
+            app.View.gindex = graph;
             app.View.SetCurrentGraph();
             return app.View.currgraph.meshComponents;
+        }
+
+        /// <summary>Presses Simulation and runs one second of it (100 ticks of 0.01 s) with its timer stopped.</summary>
+        void Simulate()
+        {
+            app.Click("toolStripButtonEraseSlotPoint_Click");
+            ((Timer)ProgramFixture.Get(app.Form, "timerSimulator")).Stop();
+            for (int i = 0; i < 100; i++)
+                app.Click("timerSimulator_Tick");
         }
 
         /// <summary>Moving a part refits a cuboid proxy's scale (to full lengths) and frame: keep them.</summary>

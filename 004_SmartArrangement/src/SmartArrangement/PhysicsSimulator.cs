@@ -61,20 +61,26 @@ namespace SmartArrangement
                 PolyProxy proxy = component.proxy;
                 if (proxy != null)
                 {
+                    Matrix3d orientation = proxy.frame.XYZFrame;
                     if (proxy.type == ProxyType.CUBOID)
                     {
                         // Any other proxy type leaves shape null, and that null goes into the
-                        // RigidBody. The fitted scale holds half-extents; BoxShape takes full lengths.
-                        shape = new BoxShape(ZConversion.ToJitterVector(proxy.scale * 2));
+                        // RigidBody. The box takes the full lengths between opposite faces, which
+                        // Compute3DInfo measures along the frame's axes whether or not the part moved.
+                        shape = new BoxShape((float)proxy.xlen, (float)proxy.ylen, (float)proxy.zlen);
                     }
                     else if (proxy.type == ProxyType.CYLINDER)
                     {
-                        // The cylinder takes its height from scale.z and its radius from scale.x.
-                        shape = new CylinderShape(Convert.ToSingle(proxy.scale.z), Convert.ToSingle(proxy.scale.x));
+                        // Jitter's cylinder lies along its body's y axis: the proxy's axis joins its
+                        // cap centres, and a radius of the bottom cap gives the body's x axis.
+                        Vector3d h = proxy.polygons[1].center.pos - proxy.polygons[0].center.pos;
+                        Vector3d r = proxy.polygons[0].points3[0].pos - proxy.polygons[0].center.pos;
+                        shape = new CylinderShape((float)h.Length(), (float)r.Length());
+                        orientation = new Matrix3d(r.Normalize(), h.Normalize(), r.Cross(h).Normalize());
                     }
                     RigidBody body = new RigidBody(shape);
                     body.Position = ZConversion.ToJitterVector(proxy.center.pos);
-                    body.Orientation = ZConversion.ToJitterMatrix(proxy.frame.XYZFrame);
+                    body.Orientation = ZConversion.ToJitterMatrix(orientation);
                     World.AddBody(body);
                     // Add throws if the same component appears twice in the list.
                     ComponentBodyMap.Add(component, body);

@@ -18,17 +18,10 @@ namespace SmartArrangement.Tests
         readonly ProgramFixture app;
         public J5J6Tests(ProgramFixture app) { this.app = app; }
 
-        static readonly string[] Statics = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap" };
-        static readonly string[] ViewState = { "currgraph", "meshComponents", "metaComponents", "meshRecord",
-            "currentComponentGraph", "currGraphs2Process", "opt", "paIndex" };
-
-        static FieldInfo Field(string name)
-        {
-            return typeof(MeshView).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
-        }
-
-        [Fact]
-        public void ClassAnalysisGetsSimplifiesBrowsesAndSaves()
+        /// <summary>
+        /// Runs body after Get Graphs (class CHAIR), then puts the database and the view back as they were.
+        /// </summary>
+        void AfterGetGraphs(Action<MeshView> body)
         {
             MeshView v = app.View;
             object[] saved = Statics.Concat(ViewState).Select(f => Field(f).GetValue(v)).ToArray();
@@ -44,6 +37,31 @@ namespace SmartArrangement.Tests
             {
                 app.AnswerNextDialog(DialogResult.OK); // GraphMatchOption, class CHAIR
                 app.Click("toolStripGetGraphs_Click");
+                body(v);
+            }
+            finally
+            {
+                string[] names = Statics.Concat(ViewState).ToArray();
+                for (int i = 0; i < names.Length; i++) Field(names[i]).SetValue(v, saved[i]);
+                Directory.Delete("D:", true);
+                v.Refresh();
+            }
+        }
+
+        static readonly string[] Statics = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap" };
+        static readonly string[] ViewState = { "currgraph", "meshComponents", "metaComponents", "meshRecord",
+            "currentComponentGraph", "currGraphs2Process", "opt", "paIndex", "spaIndex", "currPA", "currSPA" };
+
+        static FieldInfo Field(string name)
+        {
+            return typeof(MeshView).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
+        }
+
+        [Fact]
+        public void ClassAnalysisGetsSimplifiesBrowsesAndSaves()
+        {
+            AfterGetGraphs(v =>
+            {
                 Assert.Equal(new[] { "chair_a.obj", "chair_b.obj" }, v.currGraphs2Process.Take(2).Select(g => g.objfilename));
                 ComponentGraph chair = v.currentComponentGraph;
                 // the symmetric legs are one node of the simplified graph; the original keeps four parts,
@@ -69,14 +87,75 @@ namespace SmartArrangement.Tests
                 app.Click("toolStripButtonSaveSeg_Click");
                 // PackData2Binary packs the car class: first the count of its part meshes
                 Assert.Equal(4, BitConverter.ToInt32(File.ReadAllBytes("data/CAR.dat"), 0));
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void GetGraphsShowsTheChairAndTheSequencesPictureIt()
+        {
+            string results = "D:/Latex/discoverArrangements/paper/experimental_figures/results/CHAIR/chair_a/";
+            string figs = "D:/Latex/discoverArrangement/paper/experimental_figures/video_figs/chair_a/";
+            AfterGetGraphs(v =>
             {
-                string[] names = Statics.Concat(ViewState).ToArray();
-                for (int i = 0; i < names.Length; i++) Field(names[i]).SetValue(v, saved[i]);
-                Directory.Delete("D:", true);
-                v.Refresh();
-            }
+                // the folders the exports write into, as the build makes them beside the program
+                Directory.CreateDirectory(results);
+                Directory.CreateDirectory(figs);
+                Assert.Same(v.currentComponentGraph, v.currgraph);
+                app.Click("toolStripButtonRecord_Click");
+                // the original parts, the cluster colours, the graph and the model hidden: four pictures
+                Assert.Equal(4, new[] { 1, 2, 3, 5 }.Select(i => Picture(results + "chair_chair_a_" + i + ".png")).Distinct().Count());
+
+                app.Click("toolStripButtonGeneratePASPAImages_Click");
+                ComponentGraph chair = v.currentComponentGraph;
+                Assert.Equal(1 + chair.allPAs.Count + chair.allSPAs.Count, Directory.GetFiles(figs).Length);
+                // an arrangement's parts stand out, so only one of every node looks like the whole graph
+                string whole = Picture(figs + "1.png");
+                for (int i = 0; i < chair.allPAs.Count; i++)
+                    Assert.Equal(chair.allPAs[i].nodes.Distinct().Count() == chair.nodes.Count, Picture(figs + "pa_" + (i + 1) + ".png") == whole);
+                for (int i = 0; i < chair.allSPAs.Count; i++)
+                    Assert.Equal(chair.allSPAs[i].nodes.Distinct().Count() == chair.nodes.Count, Picture(figs + "spa_" + (i + 1) + ".png") == whole);
+            });
+        }
+
+        [Fact]
+        public void DisplayCommandsChangeTheGraphsPicture()
+        {
+            AfterGetGraphs(v =>
+            {
+                string plain = View(v);
+                foreach (string toggle in new[] { "toolStripShowSGraph_Click", "toolStripButtonShowHideEdges_Click", "toolStripButtonShowModel_Click",
+                    "toolStripButtonShowCuboidComponent_Click", "toolStripButtonShowClusterColor_Click" })
+                {
+                    app.Click(toggle);
+                    Assert.NotEqual(plain, View(v));
+                    app.Click(toggle);
+                    Assert.Equal(plain, View(v));
+                }
+                // ">" picks the second PA (the back) and the third SPA (seat and legs): the other nodes lose their colours
+                foreach (string toggle in new[] { "toolStripButtonShowPA_Click", "toolStripButtonShowSPA_Click" })
+                {
+                    app.Click(toggle);
+                    app.Click("NextFP_Click_1");
+                    if (v.currSPA != null)
+                        app.Click("NextFP_Click_1");
+                    Assert.NotEqual(plain, View(v));
+                    app.Click(toggle);
+                    Assert.Equal(plain, View(v));
+                }
+                app.Click("toolStripButtonUncolor_Click");
+                Assert.NotEqual(plain, View(v));
+            });
+        }
+
+        static string Picture(string file)
+        {
+            return Convert.ToBase64String(File.ReadAllBytes(file));
+        }
+
+        static string View(MeshView v)
+        {
+            v.ScreenCapture(v.screenCapRect, "view.png");
+            return Picture("view.png");
         }
 
         [Fact]

@@ -556,14 +556,6 @@ namespace IsolineSegmentation
             Program.OutputText("saved mesh component graph to " + path, true);
         }
     }
-    public enum CurveStyle
-    {
-        circle = 0,
-        ellipse,
-        rectangle,
-        polyline,
-        cubicspline
-    }
 
     public enum TransformStyle
     {
@@ -571,25 +563,6 @@ namespace IsolineSegmentation
         Rotation,
         Scaling,
         None
-    }
-    public enum ProxyConstrutionMode
-    {
-        AXISALIGNED = 0,
-        SPECIFYHEIGHT,
-        OTHERS,
-        NONE
-    }
-    public enum MutualRelation
-    {
-        PARALLEL = 0,
-        COPLANAR,
-        CONTAINER,
-        ONOBJECT,
-        REPETITION,
-        SYMMETRY,
-        JOINT,
-        HEIGHTPRESERVE,
-        NONE
     }
     public enum ShapeType2D
     {

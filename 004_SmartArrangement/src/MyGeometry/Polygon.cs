@@ -28,13 +28,17 @@ namespace MyGeometry
         public int textureindex = -1;
         public int textid = -1;
 
+        public Polygon()
+        {
+        }
+
         /// <summary>
         /// Keeps the given Point3 objects (not copies) and computes the derived data.
         /// </summary>
         public Polygon(Point3[] pts)
         {
             points3.AddRange(pts);
-            ComputeAll();
+            Compute();
         }
 
         /// <summary>
@@ -90,10 +94,10 @@ namespace MyGeometry
         {
             foreach (Point3 p in points3)
                 p.pos = (tran * new Vector4d(p.pos, 1)).XYZ();
-            ComputeAll();
+            Compute();
         }
 
-        private void ComputeAll()
+        public void Compute()
         {
             ComputeCenter3();
             ComputeNormal();

@@ -1,0 +1,11 @@
+namespace SmartArrangement
+{
+    public enum CurveStyle
+    {
+        circle = 0,
+        ellipse,
+        rectangle,
+        polyline,
+        cubicspline
+    }
+}

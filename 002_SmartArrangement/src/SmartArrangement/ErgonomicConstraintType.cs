@@ -1,0 +1,11 @@
+namespace SmartArrangement
+{
+    public enum ErgonomicConstraintType
+    {
+        None,
+        Height,
+        Width,
+        Angle,
+        Ground
+    }
+}

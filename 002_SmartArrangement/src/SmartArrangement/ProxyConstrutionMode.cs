@@ -1,0 +1,10 @@
+namespace SmartArrangement
+{
+    public enum ProxyConstrutionMode
+    {
+        AXISALIGNED = 0,
+        SPECIFYHEIGHT,
+        OTHERS,
+        NONE
+    }
+}

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Accord.Math;
 using MyGeometry;
-using MyTool;
 
 namespace SmartArrangement
 {

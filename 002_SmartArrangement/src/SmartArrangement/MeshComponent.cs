@@ -37,6 +37,9 @@ namespace SmartArrangement
         public List<MeshComponent> kids = null;
         public List<MeshComponent> symmetryGroup = null;
         public List<Contact> contacts = null;        
+        public Vector3d[] axes = new Vector3d[3]; // three axes through pca component analysis
+        public int mainAxis = -1; // which axis, x, y or z is considered to be more "perpendicular" to the ground level
+        public int originalMCidx = -1; // in case a mesh component has been cloned, we need to know where it came from
         #endregion
 
         public MeshComponent(List<int> vindex, List<double> vpos, List<int> findex)
@@ -61,6 +64,25 @@ namespace SmartArrangement
         {
             mesh = m;
             FindBoundingBox();
+        }
+
+        /// <summary>
+        /// Maximum Coordinates = Right Bounding Point of the bounding box
+        /// </summary>
+        /// <returns></returns>
+        public Vector3d MaxCoord()
+        {
+            // Valid only after a bounding box exists; points3[6] is the max corner for the
+            // axis-aligned box, not for a PCA box.
+            return boundingBox.points3[6].pos;
+        }
+        /// <summary>
+        /// Minimum Coordinates = Left Bounding Point of the bounding box
+        /// </summary>
+        /// <returns></returns>
+        public Vector3d MinCoord()
+        {
+            return boundingBox.points3[0].pos;
         }
 
         public void AddContact(Contact c)
@@ -123,6 +145,48 @@ namespace SmartArrangement
 
             boundingBox = new PolyProxy(boxTop, boxBottom);
             boundingBox.Compute3DInfo();
+        }
+
+        /// <summary>
+        /// Fills axes with the principal axes ordered by variance; it throws if fewer than three
+        /// are found and does nothing when vertexPos is null.
+        /// </summary>
+        public void CalculatePCAxes()
+        {
+            if (vertexPos == null) return;
+            vertexCount = vertexPos.Length / 3;
+            // approximate the three principle axes of the component via pca
+            int vcount = vertexCount;
+            double[,] vtx = new double[vcount, 3];
+            int vIdx = 0; // index to refer to the vertex
+            double avgX = 0, avgY = 0, avgZ = 0;
+            for (int vIdx3 = 0; vIdx < vcount; vIdx++, vIdx3 += 3)
+            {
+                // this is based on the vertex positions
+                vtx[vIdx, 0] = vertexPos[vIdx3];
+                vtx[vIdx, 1] = vertexPos[vIdx3 + 1];
+                vtx[vIdx, 2] = vertexPos[vIdx3 + 2];
+                avgX += vtx[vIdx, 0];
+                avgY += vtx[vIdx, 1];
+                avgZ += vtx[vIdx, 2];
+            }
+            avgX /= vcount;
+            avgY /= vcount;
+            avgZ /= vcount;
+            Vector3d center = new Vector3d(avgX, avgY, avgZ);
+            // Computes the principal component analysis
+
+            PrincipalComponentAnalysis pca = new PrincipalComponentAnalysis(vtx, AnalysisMethod.Center);
+            pca.Compute();
+            if (pca.Components.Count < 3)
+            {
+                // ERROR!
+                Program.OutputText(" < 3 principle axies found!", true);
+                throw new Exception();
+            }
+            axes[0] = new Vector3d(pca.Components[0].Eigenvector, 0).Normalize();
+            axes[1] = new Vector3d(pca.Components[1].Eigenvector, 0).Normalize();
+            axes[2] = new Vector3d(pca.Components[2].Eigenvector, 0).Normalize();
         }
 
         /// <summary>
@@ -348,5 +412,29 @@ namespace SmartArrangement
             if (boundingBox != null) boundingBox.Transform(T);
         }
 
+        /// <summary>
+        /// clone this mesh component
+        /// </summary>
+        /// <returns></returns>
+        public Object Clone()
+        {
+            // Deep copies the arrays so the clone can be moved separately; the mesh is rebuilt
+            // from this one's mesh, and contacts, neighbours and kids are not carried over.
+            int[] _vertexIndex = new int[vertexIndex.Length];
+            vertexIndex.CopyTo(_vertexIndex, 0);
+            double[] _vertexPos = new double[vertexPos.Length];
+            vertexPos.CopyTo(_vertexPos, 0);
+            int[] _faceIndex = new int[faceIndex.Length];
+            faceIndex.CopyTo(_faceIndex, 0);
+            MeshComponent mc = new MeshComponent(_vertexIndex, _vertexPos, _faceIndex);
+            // CreateMesh needs this component's mesh to be the original full mesh that the face
+            // indices refer to.
+            mc.CreateMesh(mesh);
+            mc.FindBoundingBox();
+            mc.componentIndex = componentIndex;
+            mc.mainAxis = mainAxis;
+            mc.originalMCidx = originalMCidx;
+            return mc;
+        }
     }
 }

@@ -26,6 +26,7 @@ namespace SmartArrangement
     {
         public static int DEFAULTCOLORINDEX = 10;
         public static System.Drawing.Color[] colorMall = null;
+        public static float[][] materialMall = null;
         static int iCOLORINDEX = 0;
         public static int[][] vocabulary = null;
         public static float[][] kmeanscntrs = null;

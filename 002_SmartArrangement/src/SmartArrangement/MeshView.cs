@@ -158,6 +158,7 @@ namespace SmartArrangement{
             // This gives 53 colours; part colours index this array by colorIdx or cycle through it
             // with a modulo.
             InitialRandomColors(53);
+            InitialRandomMaterials(53);
             LoadSpatialGraphs();
             LoadContacts();
             ComputeGraphNodeFunctionalities();
@@ -230,6 +231,19 @@ namespace SmartArrangement{
 			if (colorpalette == null)
 				colorpalette = new ColorPalette(colorMall, this);
 			colorpalette.SetColors(colorMall);
+		}
+
+		public void InitialRandomMaterials(int K){
+			Random r = new Random();
+			materialMall = new float[K][];
+			for (int i = 0; i < K; i++) {
+				// i is always less than K here, so index is just i. This gives one RGBA material,
+				// with alpha 1, for each colour. It must run after InitialRandomColors, and K must
+				// not exceed the length of colorMall.
+				int index = i % K;
+				materialMall[i] = new float[] {
+				 colorMall[index].R/255.0f, colorMall[index].G/255.0f, colorMall[index].B/255.0f, 1.0f};
+			}
 		}
 
 		public void SaveColorScheme(){

@@ -342,6 +342,30 @@ namespace SmartArrangement
 
             return false;
         }
+
+        /// <summary>
+        /// check intersection between one bounding box and one mesh
+        /// </summary>
+        public int IntersectPoly(PolyProxy another)
+        {
+            foreach (Point3 point in points3)
+            {
+                Point3 point2 = point;
+                if (another.Contains(point2.pos))
+                {
+                    return 1;
+                }
+            }
+            foreach (Point3 point3 in another.points3)
+            {
+                Point3 point4 = point3;
+                if (Contains(point4.pos))
+                {
+                    return 2;
+                }
+            }
+            return 0;
+        }
         
         /// <summary>
         /// Proxy contains a point

@@ -15,6 +15,11 @@ namespace MyGeometry
             this.y = y;
         }
 
+        public double this[int index]
+        {
+            get { return index == 0 ? x : y; }
+        }
+
         public double Length()
         {
             return Math.Sqrt(x * x + y * y);

@@ -50,7 +50,12 @@ namespace MyGeometry
 
         public double Length()
         {
-            return Math.Sqrt(x * x + y * y + z * z);
+            return Math.Sqrt(SquareLength());
+        }
+
+        public double SquareLength()
+        {
+            return x * x + y * y + z * z;
         }
 
         public Vector3d Normalize()

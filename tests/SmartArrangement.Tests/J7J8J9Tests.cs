@@ -21,7 +21,6 @@ namespace SmartArrangement.Tests
         public void HeightTrackBarLiftsTheSelectedLegsAndTheSeatFollows()
         {
             List<MeshComponent> comps = Chair(out int gindex);
-            bool solid = app.View.ShowSolidMesh;
             var proxies = Proxies(comps);
             TrackBar bar = (TrackBar)ProgramFixture.Get(app.Form, "trackBar1");
             try
@@ -40,7 +39,6 @@ namespace SmartArrangement.Tests
             finally
             {
                 bar.Value = 0;
-                app.View.ShowSolidMesh = solid;
                 Restore(comps, proxies, gindex);
             }
         }
@@ -215,6 +213,8 @@ namespace SmartArrangement.Tests
                     (comps[i].proxy.scale, comps[i].proxy.frame) = proxies[i];
                 }
             app.View.selectedMeshComponents.Clear();
+            // the track bars switch solid display on; the program starts without
+            app.View.ShowSolidMesh = false;
             app.View.gindex = gindex;
             app.View.SetCurrentGraph();
             app.View.Refresh();

@@ -788,6 +788,12 @@ namespace SmartArrangement
 
 		private void buttonMatch_Click_1(object sender, EventArgs e)
 		{
+			if (meshView.currGraphs2Process == null)
+				return;
+			// ExtractPattern leaves the final arrangements and drops its matrices; VisualizePatterns keeps M1-M3.
+			meshView.ExtractPattern(meshView.currGraphs2Process);
+			meshView.VisualizePatterns(meshView.currGraphs2Process);
+			this.meshView.Refresh();
 		}
 
 

@@ -338,7 +338,8 @@ namespace SmartArrangement
             numFinalColors = -1;
             for (int currentK = startK; currentK < maxK; currentK++)
             {
-                ExecuteCommand(".\\data\\graclus.exe", " -o ncut .\\data\\_mygraph " + currentK);
+                // The argument is no file path that MONO_IOMAP maps: Mono's command line reads a backslash as an escape.
+                ExecuteCommand(".\\data\\graclus.exe", " -o ncut ./data/_mygraph " + currentK);
                 string resultfile = ".\\_mygraph.part." + currentK;
                 if (File.Exists(resultfile) == false) continue;
 

@@ -845,6 +845,15 @@ namespace SmartArrangement{
                             DrawSphere(selectedContact.pos, 0.023, Color.Gold);
                     }
                 }
+                // The final arrangement of the current graph (index gindex, as TEST saves it) and the mean arrangement.
+                if (showFinalArrangement && finalConsistentArrangements != null) {
+                    foreach (ComponentGraphNode node in finalConsistentArrangements[gindex].nodes)
+                        DrawProxy_Transparent(node.boundingBox, node.color, 1f);
+                }
+                if (showMeanArrangement && meanConsistentArrangement != null) {
+                    foreach (PolyProxy proxy in meanConsistentArrangement)
+                        DrawProxy_Transparent(proxy, Color.Black, 1f);
+                }
                 #endregion
             }
 
@@ -869,6 +878,11 @@ namespace SmartArrangement{
             DrawGroundGrid();
             DrawObjectStrokes();
             if (points != null) DrawPoints(points, pointsoclor);
+            // Over the scene: the VisGraph while its navigation is on, else the last matrix picture (M1-M3).
+            if (currentMode == EnumOperationMode.VisGraphNodeNavigation && visgraph != null)
+                DrawVisualizationGraph(visgraph);
+            else
+                DrawEmbeddingRects();
             // This pop matches the push made in the perspective branch near the top of OnPaint.
             if (!useGLOrthoProjection) Gl.glPopMatrix();
 

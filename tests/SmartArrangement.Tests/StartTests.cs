@@ -11,7 +11,7 @@ namespace SmartArrangement.Tests
         [Fact]
         public void StartLoadsTheDatabaseAndShowsTheFirstGraph()
         {
-            Assert.Equal(3, MeshView.spatialgraphs.Count);
+            Assert.Equal(9, MeshView.spatialgraphs.Count);
             Assert.Equal("chair", MeshView.spatialgraphs[0].classname);
             Assert.Same(MeshView.spatialgraphs[0], app.View.currgraph);
             // each part mesh was read and placed at its node, and the contacts joined the parts

@@ -338,7 +338,7 @@ namespace SmartArrangement
             numFinalColors = -1;
             for (int currentK = startK; currentK < maxK; currentK++)
             {
-                // The argument is no file path that MONO_IOMAP maps: Mono's command line reads a backslash as an escape.
+                // MONO_IOMAP maps no arguments, and Mono's command line takes a backslash for an escape: the path has slashes.
                 ExecuteCommand(".\\data\\graclus.exe", " -o ncut ./data/_mygraph " + currentK);
                 string resultfile = ".\\_mygraph.part." + currentK;
                 if (File.Exists(resultfile) == false) continue;

@@ -1,0 +1,124 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Tao.OpenGl;
+using Xunit;
+
+namespace SmartArrangement.Tests
+{
+    /// <summary>
+    /// J5 matching: M over the graphs Get Graphs loaded (the eight chairs), the matrix pictures M1-M3, TEST's file
+    /// of the final arrangement, and VisGraph Navigation.
+    /// </summary>
+    [Collection("Program")]
+    public class J5MatchingTests
+    {
+        readonly ProgramFixture app;
+        public J5MatchingTests(ProgramFixture app) { this.app = app; }
+
+        static readonly string[] State = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap", "currgraph",
+            "meshComponents", "metaComponents", "meshRecord", "currentComponentGraph", "currGraphs2Process", "opt",
+            "M1", "M1Similarity", "M2", "M3", "matSPACorrespndence", "visgraph", "currSelectedVisNode", "numFinalColors",
+            "finalConsistentArrangements", "finalPAs", "meanConsistentArrangement", "embeddingRects", "embeddingRectGrays" };
+
+        /// <summary>
+        /// Get Graphs (CHAIR) and M on a fresh load of the database, as the view loads it (both change the graphs in
+        /// place), then the job; the view's state is put back after.
+        /// </summary>
+        void Matched(Action<MeshView> job)
+        {
+            MeshView v = app.View;
+            FieldInfo[] fields = State.Select(f => typeof(MeshView).GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)).ToArray();
+            object[] saved = fields.Select(f => f.GetValue(v)).ToArray();
+            MeshView.LoadSpatialGraphs();
+            v.LoadContacts();
+            MeshView.ComputeGraphNodeFunctionalities();
+            foreach (ComponentGraph g in MeshView.spatialgraphs) { v.FindGroundTouching(g); v.FindRepetitions(g); v.BuildMetaComponents(g); }
+            ProgramFixture.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
+            try
+            {
+                app.AnswerNextDialog(DialogResult.OK);
+                app.Click("toolStripGetGraphs_Click");
+                app.Click("buttonMatch_Click_1");
+                job(v);
+            }
+            finally
+            {
+                for (int i = 0; i < fields.Length; i++) fields[i].SetValue(v, saved[i]);
+                Directory.Delete("D:", true);
+                File.Delete("data/_mygraph");
+                v.Refresh();
+            }
+        }
+
+        /// <summary>The colour drawn at (x, y) of the view, from its lower left corner as OpenGL counts.</summary>
+        static byte[] Pixel(double x, double y)
+        {
+            byte[] rgb = new byte[3];
+            Gl.glReadPixels((int)x, (int)y, 1, 1, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, rgb);
+            return rgb;
+        }
+
+        [Fact]
+        public void MatchingDrawsM1ToM3AndTestSavesTheFinalArrangement()
+        {
+            Matched(v =>
+            {
+                foreach (string m in new[] { "visualizeM1_Click", "visualizeM2_Click", "visualizeM3_Click" })
+                {
+                    app.Click(m);
+                    // seven rows of the matrix, each cell drawn in grey, the darker the higher its value
+                    var rects = (Rectangle[,])ProgramFixture.Get(v, "embeddingRects");
+                    var grays = (double[,])ProgramFixture.Get(v, "embeddingRectGrays");
+                    Assert.Equal(49, rects.Length);
+                    Assert.Equal(1, grays.Cast<double>().Max());
+                    v.Refresh();
+                    for (int i = 0; i < 7; i++)
+                        for (int j = 0; j < 7 && rects[i, j].Bottom < v.Height; j++)
+                            Assert.InRange(Pixel(rects[i, j].X + 50, rects[i, j].Y + 50)[0], (1 - grays[i, j]) * 255 - 2, (1 - grays[i, j]) * 255 + 2);
+                }
+
+                // every chair's final arrangement is its seat and its back; TEST saves the first chair's boxes
+                Assert.All(v.finalConsistentArrangements, pa => Assert.Equal(new[] { "seat", "back" }, pa.nodes.Select(n => n.name)));
+                Directory.CreateDirectory("res");
+                app.Click("Test_Click");
+                string[] lines = File.ReadAllLines("res/CHAIR.txt");
+                Assert.Equal(3, lines.Length);
+                Assert.Equal("2", lines[0]);
+                Assert.StartsWith("-0.2 -0.15 -0.2 -0.2 -0.1 -0.2 ", lines[1]);
+                Directory.Delete("res", true);
+            });
+        }
+
+        [Fact]
+        public void VisGraphNavigationDrawsTheNodesAndHoveringPicksOne()
+        {
+            Matched(v =>
+            {
+                MeshView.EnumOperationMode mode = v.CurrentMode;
+                try
+                {
+                    app.Click("toolStripButtonFaceTrans_Click");
+                    // a node per part of the eight simplified chairs, drawn in its chair's colour on a circle
+                    VisGraph g = (VisGraph)ProgramFixture.Get(v, "visgraph");
+                    Assert.Equal(24, g.nodes.Count);
+                    VisGraphNode node = g.nodes[3];
+                    v.Refresh();
+                    Assert.Equal(new[] { node.color.R, node.color.G, node.color.B }, Pixel(node.pos.x, node.pos.y));
+                    // the mouse over the second chair's first node picks it, and that chair becomes the current graph
+                    typeof(MeshView).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(v,
+                        new object[] { new MouseEventArgs(MouseButtons.None, 0, (int)node.pos.x + 2, v.Height - (int)node.pos.y, 0) });
+                    Assert.Same(node, v.currSelectedVisNode);
+                    Assert.Same(MeshView.spatialgraphs[1], v.currentComponentGraph);
+                }
+                finally
+                {
+                    app.Form.SetMode(mode);
+                }
+            });
+        }
+    }
+}

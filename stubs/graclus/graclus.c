@@ -19,13 +19,13 @@ int main(int argc, char **argv)
     const char *file = argv[argc - 2];
     int k = atoi(argv[argc - 1]), n, m, i, j, a, b;
     FILE *f = fopen(file, "r");
-    if (f == NULL || fscanf(f, "%d %d %*d\n", &n, &m) != 2) return 1;
+    char *line = NULL;
+    size_t cap = 0;
+    if (f == NULL || getline(&line, &cap, f) < 0 || sscanf(line, "%d %d", &n, &m) != 2) return 1;
     if (n <= 0) return 0; /* as graclus: nothing to do for an empty graph, and no file */
     /* L[a][b]: the weight between clusters a and b (inside a when a == b, both ways); D[a]: degree of a */
     double *L = calloc((size_t)n * n, sizeof(double)), *D = calloc(n, sizeof(double));
     int *label = malloc(n * sizeof(int)), *alive = malloc(n * sizeof(int)), left = n;
-    char *line = NULL;
-    size_t cap = 0;
     for (i = 0; i < n && getline(&line, &cap, f) > 0; i++)
     {
         char *p = line, *q;

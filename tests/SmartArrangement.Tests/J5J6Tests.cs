@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -18,49 +17,10 @@ namespace SmartArrangement.Tests
         readonly ProgramFixture app;
         public J5J6Tests(ProgramFixture app) { this.app = app; }
 
-        /// <summary>
-        /// Runs body after Get Graphs (class CHAIR), then puts the database and the view back as they were.
-        /// </summary>
-        void AfterGetGraphs(Action<MeshView> body)
-        {
-            MeshView v = app.View;
-            object[] saved = Statics.Concat(ViewState).Select(f => Field(f).GetValue(v)).ToArray();
-            // The job simplifies graphs in place: it runs on a fresh load of the database, as the view loads it.
-            MeshView.LoadSpatialGraphs();
-            v.LoadContacts();
-            MeshView.ComputeGraphNodeFunctionalities();
-            foreach (ComponentGraph g in MeshView.spatialgraphs) { v.FindGroundTouching(g); v.FindRepetitions(g); v.BuildMetaComponents(g); }
-            // the whole models GetGraphs reads from D:\Data\Model Meshes\man_made\all_models\<class>\
-            ProgramFixture.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
-            Directory.CreateDirectory("res/CHAIR");
-            try
-            {
-                app.AnswerNextDialog(DialogResult.OK); // GraphMatchOption, class CHAIR
-                app.Click("toolStripGetGraphs_Click");
-                body(v);
-            }
-            finally
-            {
-                string[] names = Statics.Concat(ViewState).ToArray();
-                for (int i = 0; i < names.Length; i++) Field(names[i]).SetValue(v, saved[i]);
-                Directory.Delete("D:", true);
-                v.Refresh();
-            }
-        }
-
-        static readonly string[] Statics = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap" };
-        static readonly string[] ViewState = { "currgraph", "meshComponents", "metaComponents", "meshRecord",
-            "currentComponentGraph", "currGraphs2Process", "opt", "paIndex", "spaIndex", "currPA", "currSPA" };
-
-        static FieldInfo Field(string name)
-        {
-            return typeof(MeshView).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
-        }
-
         [Fact]
         public void ClassAnalysisGetsSimplifiesBrowsesAndSaves()
         {
-            AfterGetGraphs(v =>
+            app.AfterGetGraphs(v =>
             {
                 Assert.Equal(new[] { "chair_a.obj", "chair_b.obj" }, v.currGraphs2Process.Take(2).Select(g => g.objfilename));
                 ComponentGraph chair = v.currentComponentGraph;
@@ -95,7 +55,7 @@ namespace SmartArrangement.Tests
         {
             string results = "D:/Latex/discoverArrangements/paper/experimental_figures/results/CHAIR/chair_a/";
             string figs = "D:/Latex/discoverArrangement/paper/experimental_figures/video_figs/chair_a/";
-            AfterGetGraphs(v =>
+            app.AfterGetGraphs(v =>
             {
                 // the folders the exports write into, as the build makes them beside the program
                 Directory.CreateDirectory(results);
@@ -120,7 +80,7 @@ namespace SmartArrangement.Tests
         [Fact]
         public void DisplayCommandsChangeTheGraphsPicture()
         {
-            AfterGetGraphs(v =>
+            app.AfterGetGraphs(v =>
             {
                 string plain = View(v);
                 foreach (string toggle in new[] { "toolStripShowSGraph_Click", "toolStripButtonShowHideEdges_Click", "toolStripButtonShowModel_Click",

@@ -19,39 +19,14 @@ namespace SmartArrangement.Tests
         readonly ProgramFixture app;
         public J5MatchingTests(ProgramFixture app) { this.app = app; }
 
-        static readonly string[] State = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap", "currgraph",
-            "meshComponents", "metaComponents", "meshRecord", "currentComponentGraph", "currGraphs2Process", "opt",
-            "M1", "M1Similarity", "M2", "M3", "matSPACorrespndence", "visgraph", "currSelectedVisNode", "numFinalColors",
-            "finalConsistentArrangements", "finalPAs", "meanConsistentArrangement", "embeddingRects", "embeddingRectGrays" };
-
-        /// <summary>
-        /// Get Graphs (CHAIR) and M on a fresh load of the database, as the view loads it (both change the graphs in
-        /// place), then the job; the view's state is put back after.
-        /// </summary>
+        /// <summary>Get Graphs (CHAIR) and M, then the job.</summary>
         void Matched(Action<MeshView> job)
         {
-            MeshView v = app.View;
-            FieldInfo[] fields = State.Select(f => typeof(MeshView).GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)).ToArray();
-            object[] saved = fields.Select(f => f.GetValue(v)).ToArray();
-            MeshView.LoadSpatialGraphs();
-            v.LoadContacts();
-            MeshView.ComputeGraphNodeFunctionalities();
-            foreach (ComponentGraph g in MeshView.spatialgraphs) { v.FindGroundTouching(g); v.FindRepetitions(g); v.BuildMetaComponents(g); }
-            ProgramFixture.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
-            try
+            app.AfterGetGraphs(v =>
             {
-                app.AnswerNextDialog(DialogResult.OK);
-                app.Click("toolStripGetGraphs_Click");
                 app.Click("buttonMatch_Click_1");
                 job(v);
-            }
-            finally
-            {
-                for (int i = 0; i < fields.Length; i++) fields[i].SetValue(v, saved[i]);
-                Directory.Delete("D:", true);
-                File.Delete("data/_mygraph");
-                v.Refresh();
-            }
+            });
         }
 
         /// <summary>The colour drawn at (x, y) of the view, from its lower left corner as OpenGL counts.</summary>
@@ -83,7 +58,6 @@ namespace SmartArrangement.Tests
 
                 // every chair's final arrangement is its seat and its back; TEST saves the first chair's boxes
                 Assert.All(v.finalConsistentArrangements, pa => Assert.Equal(new[] { "seat", "back" }, pa.nodes.Select(n => n.name)));
-                Directory.CreateDirectory("res");
                 app.Click("Test_Click");
                 string[] lines = File.ReadAllLines("res/CHAIR.txt");
                 Assert.Equal(3, lines.Length);

@@ -37,6 +37,42 @@ namespace SmartArrangement.Tests
             Application.DoEvents();
         }
 
+        static readonly string[] AnalysisState = { "spatialgraphs", "graphlookupmap", "graphnodelookupmap", "currgraph",
+            "meshComponents", "metaComponents", "meshRecord", "currentComponentGraph", "currGraphs2Process", "opt",
+            "paIndex", "spaIndex", "currPA", "currSPA", "M1", "M1Similarity", "M2", "M3", "matSPACorrespndence", "visgraph",
+            "currSelectedVisNode", "numFinalColors", "finalConsistentArrangements", "finalPAs", "meanConsistentArrangement",
+            "embeddingRects", "embeddingRectGrays" };
+
+        /// <summary>
+        /// Runs job after Get Graphs (class CHAIR) on a fresh load of the database, as the view loads it (the analysis
+        /// changes the graphs in place), then puts the database and the view back as they were.
+        /// </summary>
+        public void AfterGetGraphs(Action<MeshView> job)
+        {
+            FieldInfo[] fields = AnalysisState.Select(f => typeof(MeshView).GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)).ToArray();
+            object[] saved = fields.Select(f => f.GetValue(View)).ToArray();
+            MeshView.LoadSpatialGraphs();
+            View.LoadContacts();
+            MeshView.ComputeGraphNodeFunctionalities();
+            foreach (ComponentGraph g in MeshView.spatialgraphs) { View.FindGroundTouching(g); View.FindRepetitions(g); View.BuildMetaComponents(g); }
+            // the whole models GetGraphs reads from D:\Data\Model Meshes\man_made\all_models\<class>\
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "D:"), "D:");
+            Directory.CreateDirectory("res/CHAIR");
+            try
+            {
+                AnswerNextDialog(DialogResult.OK); // GraphMatchOption, class CHAIR
+                Click("toolStripGetGraphs_Click");
+                job(View);
+            }
+            finally
+            {
+                for (int i = 0; i < fields.Length; i++) fields[i].SetValue(View, saved[i]);
+                Directory.Delete("D:", true);
+                File.Delete("data/_mygraph"); // the part graph that M writes for graclus
+                View.Refresh();
+            }
+        }
+
         public static void CopyFolder(string from, string to)
         {
             Directory.CreateDirectory(to);

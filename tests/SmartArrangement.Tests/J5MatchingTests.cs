@@ -42,6 +42,7 @@ namespace SmartArrangement.Tests
         {
             Matched(v =>
             {
+                app.Click("toolStripButtonShowModel_Click"); // the matrix picture lies behind the model
                 foreach (string m in new[] { "visualizeM1_Click", "visualizeM2_Click", "visualizeM3_Click" })
                 {
                     app.Click(m);
@@ -51,10 +52,13 @@ namespace SmartArrangement.Tests
                     Assert.Equal(49, rects.Length);
                     Assert.Equal(1, grays.Cast<double>().Max());
                     v.Refresh();
+                    // a cell's grey shows at one of three places at least, wherever a line of the ground grid crosses it
                     for (int i = 0; i < 7; i++)
                         for (int j = 0; j < 7 && rects[i, j].Bottom < v.Height; j++)
-                            Assert.InRange(Pixel(rects[i, j].X + 50, rects[i, j].Y + 50)[0], (1 - grays[i, j]) * 255 - 2, (1 - grays[i, j]) * 255 + 2);
+                            Assert.Contains(new[] { 20, 50, 80 }.Select(d => Pixel(rects[i, j].X + d, rects[i, j].Y + d)[0]),
+                                grey => Math.Abs(grey - (1 - grays[i, j]) * 255) <= 2);
                 }
+                app.Click("toolStripButtonShowModel_Click");
 
                 // every chair's final arrangement is its seat and its back; TEST saves the first chair's boxes
                 Assert.All(v.finalConsistentArrangements, pa => Assert.Equal(new[] { "seat", "back" }, pa.nodes.Select(n => n.name)));

@@ -743,6 +743,9 @@ namespace SmartArrangement{
             // frame.
             Gl.glClearColor(1, 1, 1, 0);
             Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+            // Behind the scene: the last matrix picture (M1-M3), out of the VisGraph's way.
+            if (currentMode != EnumOperationMode.VisGraphNodeNavigation)
+                DrawEmbeddingRects();
             #region Transformation
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             // The matrix is pushed only in the perspective path; the pop near the end of OnPaint
@@ -892,11 +895,9 @@ namespace SmartArrangement{
             DrawGroundGrid();
             DrawObjectStrokes();
             if (points != null) DrawPoints(points, pointsoclor);
-            // Over the scene: the VisGraph while its navigation is on, else the last matrix picture (M1-M3).
+            // Over the scene: the VisGraph while its navigation is on.
             if (currentMode == EnumOperationMode.VisGraphNodeNavigation && visgraph != null)
                 DrawVisualizationGraph(visgraph);
-            else
-                DrawEmbeddingRects();
             // This pop matches the push made in the perspective branch near the top of OnPaint.
             if (!useGLOrthoProjection) Gl.glPopMatrix();
 

@@ -82,14 +82,9 @@ namespace SmartArrangement.Tests
         {
             List<MeshComponent> comps = Chair(out int gindex);
             var proxies = Proxies(comps);
-            Timer timer = (Timer)ProgramFixture.Get(app.Form, "timerSimulator");
             try
             {
-                app.Click("toolStripButtonEraseSlotPoint_Click");
-                Assert.True(timer.Enabled);
-                timer.Stop();
-                for (int i = 0; i < 100; i++)
-                    app.Click("timerSimulator_Tick");
+                Simulate();
                 // the ground is the plane y = -0.5; the whole chair came down 0.15 and stands on it
                 foreach (MeshComponent leg in new[] { comps[2], comps[3] })
                     Assert.InRange(leg.mesh.MinCoord().y, -0.5003, -0.4999);
@@ -97,7 +92,6 @@ namespace SmartArrangement.Tests
             }
             finally
             {
-                timer.Stop();
                 app.View.simulator = null;
                 Restore(comps, proxies, gindex);
             }
@@ -188,11 +182,13 @@ namespace SmartArrangement.Tests
             return app.View.currgraph.meshComponents;
         }
 
-        /// <summary>Presses Simulation and runs one second of it (100 ticks of 0.01 s) with its timer stopped.</summary>
+        /// <summary>Presses Simulation, which starts its timer, and runs one second of it (100 ticks of 0.01 s) with the timer stopped.</summary>
         void Simulate()
         {
+            Timer timer = (Timer)ProgramFixture.Get(app.Form, "timerSimulator");
             app.Click("toolStripButtonEraseSlotPoint_Click");
-            ((Timer)ProgramFixture.Get(app.Form, "timerSimulator")).Stop();
+            Assert.True(timer.Enabled);
+            timer.Stop();
             for (int i = 0; i < 100; i++)
                 app.Click("timerSimulator_Tick");
         }

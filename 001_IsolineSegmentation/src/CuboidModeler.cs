@@ -462,7 +462,8 @@ namespace IsolineSegmentation
         {
 
             //place it according to the current selected cuboid
-            if (MeshView.index2imgfilelookupmap == null || !MeshView.index2imgfilelookupmap.ContainsKey(index))
+            if (MeshView.index2imgfilelookupmap == null || MeshView.topmatches == null || index < 0 || index >= MeshView.topmatches.Length
+                || !MeshView.index2imgfilelookupmap.ContainsKey(MeshView.topmatches[index]))
                 return;
             //calculate its obj file path
             string filename = MeshView.index2imgfilelookupmap[MeshView.topmatches[index]];
@@ -481,8 +482,9 @@ namespace IsolineSegmentation
             //update the selected proxy
             PolyProxy cuboid = this.selectedface.hostproxy;
             // The mesh is attached only when a host box exists.
-            if(cuboid != null)
-                cuboid.mesh = mesh;
+            if (cuboid == null)
+                return;
+            cuboid.mesh = mesh;
 
             //put the component into right position
             FitComponent2Box(mesh, cuboid, d);
@@ -498,7 +500,7 @@ namespace IsolineSegmentation
             //first fit its size to box's size
             Vector3d minc = mesh.MinCoord();
             Vector3d maxc = mesh.MaxCoord();
-            Vector3d modelcenter = minc + maxc;
+            Vector3d modelcenter = (minc + maxc) / 2;
             // Points [6] and [0] of the box are taken as its min and max corners.
             Vector3d boxminc = box.points3[6].pos;
             Vector3d boxmaxc = box.points3[0].pos;
@@ -535,11 +537,12 @@ namespace IsolineSegmentation
             // than keeping its proportions. Box x 2 against mesh x 4 gives a scale of 0.5 on x.
             Vector3d scale = new Vector3d(Math.Abs(boxsize.x / bbsize.x), Math.Abs(boxsize.y / bbsize.y), Math.Abs(boxsize.z / bbsize.z));
             //now translate the mesh box to the cuboid box 
-            Vector3d translatevector = boxcenter - modelcenter;
-            Matrix4d translationE = Matrix4d.TranslationMatrix(translatevector);
+            Matrix4d toOrigin = Matrix4d.TranslationMatrix(new Vector3d() - modelcenter);
+            Matrix4d translationE = Matrix4d.TranslationMatrix(boxcenter);
             Matrix4d scalerT = Matrix4d.ScalingMatrix(scale.x, scale.y, scale.z);
-            // Matrices apply right to left: rotate first, then scale, then translate.
-            mesh.Transform(translationE * scalerT * R);
+            // Matrices apply right to left: move the mesh centre to the origin, rotate, scale,
+            // then move it to the box centre.
+            mesh.Transform(translationE * scalerT * R * toOrigin);
         }
 
         /// <summary>

@@ -1432,7 +1432,7 @@ namespace IsolineSegmentation
             saveFileDlg.Filter = "Sketch image File (*.obj;*.*;)|*.obj;*.*;|All files (*.*)|*.*";
             DialogResult mlRes = saveFileDlg.ShowDialog(this);
 
-            if (mlRes == DialogResult.OK)
+            if (mlRes == DialogResult.OK && this.meshView.MeshRecord != null)
             {
                 StreamWriter writer = new StreamWriter(saveFileDlg.FileName);                
                 this.meshView.MeshRecord.Mesh.Write( writer );

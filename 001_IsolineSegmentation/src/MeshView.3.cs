@@ -555,8 +555,10 @@ namespace IsolineSegmentation
                     {
                         mc.vertexPos[ind + 1] -= ymin;
                     }
-                    // Only the box center is shifted here; the box's points3 are left as they are.
+                    // The box center and its corner points get the same shift.
                     mc.boundingBox.center.pos.y -= ymin;
+                    foreach (Point3 bp in mc.boundingBox.points3)
+                        bp.pos.y -= ymin;
                 }
             }
 
@@ -717,6 +719,8 @@ namespace IsolineSegmentation
                     }
                     rectind++;
                 }
+                if (loopsetcontainer.Count() == 0)
+                    continue;
                 if (loopsetcontainer.Count() > 1)
                 {
                     double leastdepthvalture = double.MaxValue;
@@ -781,8 +785,8 @@ namespace IsolineSegmentation
                     // diff measures how far res.y falls from the edge. A value of 1.3 gives 0.3,
                     // and -0.2 gives 0.2. The edge with the smallest diff supplies the contact
                     // point.
-                    double diff=Math.Abs(res.y);
-                    if(diff>1) diff = diff - 1;
+                    double diff = res.y < 0 ? -res.y : 0;
+                    if(res.y>1) diff = res.y - 1;
                     if(diff<mindiff)
                     {
                         mindiff=diff;
@@ -797,7 +801,7 @@ namespace IsolineSegmentation
             // This must run first: it fills referenceCuboidComponents, and the loop below yields
             // one relation per reference component, in the same order.
             GetSketchReferences();
-            if (cuboidMeshComponents.Count == 0)
+            if (cuboidMeshComponents.Count == 0 || referenceCuboidComponents.Count == 0)
             {
                 referenceRelations = null;
                 referenceCuboidComponents = null;

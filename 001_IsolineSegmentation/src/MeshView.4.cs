@@ -37,7 +37,10 @@ namespace IsolineSegmentation
             // Substring(5, 5) gives "chair". All variants are labelled with the first target's
             // name only.
             meshname = meshname.Substring(lastdot + 1, meshname.Length - 5 - lastdot);
-            synthesisTargetsFiles.Clear();
+            if (synthesisTargetsFiles.Count > synthesizedCuboidMeshComponents.Count)
+            {
+                synthesisTargetsFiles.RemoveRange(synthesizedCuboidMeshComponents.Count, synthesisTargetsFiles.Count - synthesizedCuboidMeshComponents.Count);
+            }
 
             // Triplets are computed lazily and cached on the graph, so a second call reuses the
             // earlier result.
@@ -387,7 +390,7 @@ namespace IsolineSegmentation
             }
 
             // A node that has no placed neighbour yet is queued again at the back. If none of the
-            // remaining nodes connect to the placed set, this loop never ends.
+            // remaining nodes connect to the placed set, the next one is placed as a new seed.
             Queue<ComponentGraphNode> q = new Queue<ComponentGraphNode>();
             foreach (ComponentGraphNode node in nodes)
             {
@@ -400,6 +403,7 @@ namespace IsolineSegmentation
             {
                 node.tag = true;
             }
+            int stalled = 0;
             while (q.Count() > 0)
             {
                 ComponentGraphNode curr = q.Dequeue();
@@ -419,9 +423,20 @@ namespace IsolineSegmentation
                         break;
                     }
                 }
+                if (!ortered && stalled > q.Count())
+                {
+                    ordered_nodes.Add(curr);
+                    curr.tag = true;
+                    ortered = true;
+                }
                 if (!ortered)
                 {
                     q.Enqueue(curr);
+                    stalled++;
+                }
+                else
+                {
+                    stalled = 0;
                 }
             }
             foreach (ComponentGraphNode node in ordered_nodes)
@@ -705,8 +720,8 @@ namespace IsolineSegmentation
             temp_sym_triplets.AddRange(temp_sym_triplets2);
 
             int N = temp_sym_triplets.Count;
-            // Partners scoring 30 or more are dropped. This can leave a triplet with no partners,
-            // and then num[i] is zero for it.
+            // Partners scoring 30 or more are dropped. A triplet left with no partners is removed
+            // from the replaceable list.
             double compatibility_threshold = 30;
             for (int i = 0; i < temp_sym_triplets.Count; i++)
             {
@@ -725,6 +740,8 @@ namespace IsolineSegmentation
                 // later reshuffle sees only the filtered partners.
                 t1.compatibleTriplets = ctpls;
             }
+            temp_sym_triplets.RemoveAll(t => t.compatibleTriplets.Count == 0);
+            N = temp_sym_triplets.Count;
             _nodesstatic = new List<ComponentGraphNode>();
             _nodes2replace = new List<ComponentGraphNode>();
             _cmcsstatic = new List<CuboidMeshComponent>();
@@ -805,8 +822,9 @@ namespace IsolineSegmentation
                 }
             }
 
-            // _currPermIndex is used here before FindCurrentIterationNodes2Replace wraps it with a
-            // modulo.
+            // _currPermIndex is wrapped here as well, since _perms may have been rebuilt with fewer
+            // entries.
+            _currPermIndex %= _perms.Count;
             int[] perm = _perms[_currPermIndex];
             int currTripletCounter = 0;
             foreach (SymmetryTriplet tri_1 in _replaceableTriplets)

@@ -238,12 +238,12 @@ namespace IsolineSegmentation
 
             ComponentGraph graph = null;
             int classcnt = 0;
+            int nodecount = 0;
             while (r.Peek() > -1)
             {
                 line = r.ReadLine();
-                // Because nodecount is declared inside the loop, every "n" line creates its node
-                // with id 0, whatever the resetting in the "#" case suggests.
-                int nodecount = 0;
+                // nodecount is reset in the "#" case, so each "n" line gets its index within
+                // its graph.
                 string[] splitStrings = line.Split(delimiters);
                 switch (splitStrings[0].ToLower())
                 {
@@ -968,7 +968,7 @@ namespace IsolineSegmentation
             // the index it would take after the loaded graphs.
             StreamWriter writer = new StreamWriter(filename, true);
 
-            int cnter = spatialgraphs.Count;
+            int cnter = spatialgraphs == null ? 0 : spatialgraphs.Count;
             ComponentGraph g = componentGraph;
             writer.WriteLine("# " + g.meshfile + " " + cnter + " " + g.nodes.Count);
             foreach (ComponentGraphNode n in g.nodes)
@@ -1027,7 +1027,7 @@ namespace IsolineSegmentation
 
             // Appended with the next graph number, to match the record written by
             // SaveCurrGraphSlots.
-            int cnter = spatialgraphs.Count;
+            int cnter = spatialgraphs == null ? 0 : spatialgraphs.Count;
             writer.WriteLine("# " + g.meshfile + " " + cnter + " " + g.symmtryTriplets.Count);
             foreach (SymmetryTriplet st in g.symmtryTriplets)
             {

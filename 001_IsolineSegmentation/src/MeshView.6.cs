@@ -458,15 +458,16 @@ namespace IsolineSegmentation
 
                 // move the local mesh to the postion of its global transform
                 int numVertices = c.vertexPos.Length / 3;
-                // Subtracting the bounding-box center changes c.vertexPos in place. Calling this
-                // again shifts the component again unless the box is updated.
+                // The bounding-box center is subtracted from a copy of c.vertexPos, so the loaded
+                // component keeps its position.
                 var center = c.boundingBox.center.pos;
+                double[] savedPos = (double[])c.vertexPos.Clone();
                 int i1 = 0, j1 = 0;
                 while (i1 < numVertices)
                 {
-                    c.vertexPos[j1] -= center.x;
-                    c.vertexPos[j1 + 1] -= center.y;
-                    c.vertexPos[j1 + 2] -= center.z;
+                    savedPos[j1] -= center.x;
+                    savedPos[j1 + 1] -= center.y;
+                    savedPos[j1 + 2] -= center.z;
                   
                     i1++;
                     j1 += 3;
@@ -481,11 +482,11 @@ namespace IsolineSegmentation
                 while (ii < numVertices)
                 {
                     newsw.Write("v ");
-                    temp = c.vertexPos[jj].ToString();
+                    temp = savedPos[jj].ToString();
                     newsw.Write(temp + " ");
-                    temp = c.vertexPos[jj + 1].ToString();
+                    temp = savedPos[jj + 1].ToString();
                     newsw.Write(temp + " ");
-                    temp = c.vertexPos[jj + 2].ToString();
+                    temp = savedPos[jj + 2].ToString();
                     newsw.Write(temp);
                     newsw.WriteLine();
 

@@ -982,10 +982,9 @@ namespace ShapeGraph
            {
 
                if (OutputFlag) return;
-               // Falling stops once the center is within minErr of height zero, so the model is
-               // assumed to rest with its floor near y = 0. If the ball starts below that band and
-               // away from zero, this loop never stops.
-               if (Math.Abs(ballCenter.y) < minErr) return;
+               // Falling stops once the center is below minErr, so the model is assumed to rest
+               // with its floor near y = 0.
+               if (ballCenter.y < minErr) return;
 
                trackball.Transform(step2);
 

@@ -1024,10 +1024,9 @@ namespace IsolineSegmentation
 
                     Emgu.CV.Image<Bgr, Byte> snapShot = new Emgu.CV.Image<Bgr, Byte>( width, height );
                   
-                    // Reads the frame as RGB into a buffer that is then handed to an image typed
-                    // as Bgr, so the red and blue channels of the thumbnail come out as stored by
-                    // GL, with no channel swap here.
-                    Gl.glReadPixels( 0, 0, width, height, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, bytes );
+                    // Reads the frame as BGR into a buffer that is then handed to an image typed
+                    // as Bgr, so the channel order of the buffer matches the image type.
+                    Gl.glReadPixels( 0, 0, width, height, Gl.GL_BGR, Gl.GL_UNSIGNED_BYTE, bytes );
                     Emgu.CV.Image<Bgr, Byte> image = new Emgu.CV.Image<Bgr, Byte>( width, height );
 
                     image.Bytes = bytes;

@@ -29,7 +29,7 @@ namespace IsolineSegmentation
                 // height by pointer and writes the real feature count and bin size back into them,
                 // so its output must fit in 800 * 1000 values.
                 float[] features = new float[width[0] * height[0]];
-                fixed (char* filename = file.ToCharArray())
+                fixed (char* filename = (file + "\0").ToCharArray())
                 {
                     fixed (float* outfvec = features)
                     {
@@ -99,10 +99,9 @@ namespace IsolineSegmentation
                             {
                                 int isum = 0;
                                 int[] vvec = vocabulary[i];
-                                // This loop reads fkmindex up to binsize, but fkmindex has kcsize
-                                // entries. The number of centers must be at least the feature
-                                // length, or indexing throws.
-                                for (int f = 0; f < binsize; f++)
+                                // This loop compares the two histograms over all kcsize center
+                                // bins.
+                                for (int f = 0; f < kcsize; f++)
                                 {
                                     int diff = vvec[f] - fkmindex[f];
                                     isum += diff * diff;
@@ -211,7 +210,7 @@ namespace IsolineSegmentation
             Int32[] width = new int[] { 800 };
             Int32[] height = new int[] { 1000 };
             float[] features = new float[width[0] * height[0]];
-            fixed (char* filename = file.ToCharArray())
+            fixed (char* filename = (file + "\0").ToCharArray())
             {
                 fixed (float* outfvec = features)
                 {
@@ -260,8 +259,8 @@ namespace IsolineSegmentation
             List<int> matches = new List<int>();
             {
 
-                // The second bound keeps the loop from spinning forever when fewer than five
-                // candidates exist, because every pass then adds exactly one new index.
+                // The second bound and the break below keep the loop from spinning forever when
+                // fewer than five candidates exist.
                 while ((matches.Count<int>() < 5) && (matches.Count<int>() < filteredVocIndeces.Count))
                 {
                     int closestv = -1;
@@ -274,7 +273,7 @@ namespace IsolineSegmentation
                         {
                             int isum = 0;
                             int[] vvec = vocabulary[i];
-                            for (int f = 0; f < binsize; f++)
+                            for (int f = 0; f < kcsize; f++)
                             {
                                 int diff = vvec[f] - fkmindex[f];
                                 isum += diff * diff;
@@ -290,6 +289,8 @@ namespace IsolineSegmentation
                     {
                         matches.Add(closestv);
                     }
+                    else
+                        break;
                 }
                 // topmatches is ordered from closest to farthest histogram and holds at most five
                 // vocabulary indices.

@@ -119,7 +119,7 @@ namespace MyGeometry
             // A discriminant at or near zero means a repeated root.
             if (discriminant >= 0d)
             {
-                pow1_3 = (q > 0d) ? Math.Pow(q / 2d, 0.3333333333333333d) : 0d;
+                pow1_3 = (q > 0d) ? Math.Pow(q / 2d, 0.3333333333333333d) : -Math.Pow(-q / 2d, 0.3333333333333333d);
                 lambda1 = lambda2 = tr_ / 3d + pow1_3; //double root
                 lambda3 = tr_ / 3d - 2d * pow1_3;
             }
@@ -197,7 +197,7 @@ namespace MyGeometry
 
             if (discriminant >= 0d)
             {
-                pow1_3 = (q > 0d) ? Math.Pow(q / 2d, 0.3333333333333333d) : 0d;
+                pow1_3 = (q > 0d) ? Math.Pow(q / 2d, 0.3333333333333333d) : -Math.Pow(-q / 2d, 0.3333333333333333d);
                 lambda1 = lambda2 = tr_ / 3d + pow1_3; //double root
                 lambda3 = tr_ / 3d - 2d * pow1_3;
             }

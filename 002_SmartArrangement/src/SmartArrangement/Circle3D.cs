@@ -28,9 +28,11 @@ namespace SmartArrangement
             Matrix4d T = Matrix4d.TranslationMatrix(center);
             Matrix4d S = Matrix4d.ScalingMatrix(radius, radius, radius);
             Vector3d n1 = new Vector3d(0, 0, 1);
-            // When normal is parallel to z the cross product is zero, so the axis cannot be
-            // normalized.
-            Vector3d axis = n1.Cross(normal).Normalize();
+            // When normal is parallel to z the cross product is zero, so the x-axis is used
+            // instead.
+            Vector3d axis = n1.Cross(normal);
+            if (axis.Dot(axis) == 0) axis = new Vector3d(1, 0, 0);
+            axis = axis.Normalize();
             double dot = n1.Dot(normal);
             double angle = Math.Acos(dot);
             Matrix4d R = Matrix4d.RotationMatrix(axis, angle);

@@ -355,9 +355,14 @@ namespace SmartArrangement
                 Vector3d newNormal = target.pointsDerivatives[i];
                 Matrix4d translationMat = Matrix4d.TranslationMatrix(t);
                 Matrix4d rotationMat = Matrix4d.IdentityMatrix();
-                // The absolute value treats an opposite-facing tangent as aligned. Below the
+                // An opposite-facing tangent is flipped to the ring normal's side. Below the
                 // HelperFunction.cos5 threshold no rotation is made.
-                double cosA = Math.Abs(oldNormal.Dot(newNormal) / oldNormal.Length() / newNormal.Length());
+                double cosA = oldNormal.Dot(newNormal) / oldNormal.Length() / newNormal.Length();
+                if (cosA < 0)
+                {
+                    newNormal = new Vector3d() - newNormal;
+                }
+                cosA = Math.Abs(cosA);
                 if (cosA < HelperFunction.cos5)
                 {
                     double angle = Math.Acos(cosA);

@@ -23,6 +23,8 @@ namespace SmartArrangement
             var points = new Point3[4] { new Point3(new Vector3d(-halfwidth, hegith, -halfheight)) , new Point3(new Vector3d(-halfwidth, hegith, halfheight)), new Point3(new Vector3d(halfwidth, hegith, halfheight)), new Point3(new Vector3d(halfwidth, hegith, -halfheight)) };
             this.rows = rows;
             this.cols = cols;
+            this.width = w;
+            this.height = h;
             points3.AddRange(points);            
             this.Compute();
         }

@@ -665,7 +665,6 @@ namespace SmartArrangement
                         neighborComponent.AddAdjComponent(currComponent);
                     }
                 }
-                break;
             }
             samplepoints = contactPoints;
             Program.OutputText(" -- creating contact graph ...", true);

@@ -501,9 +501,12 @@ namespace SmartArrangement
                 component.mesh.TransformFromOld(trans);
                 component.proxy.TransFromOld(trans);
                 component.boundingBox.TransFromOld(trans);
-                // Unlike the height change, this loop assumes contacts is not null.
-                foreach(Contact c in component.contacts)
-                    c.Transform(trans);
+                // As in the height change, components without contacts skip this loop.
+                if (component.contacts != null)
+                {
+                    foreach(Contact c in component.contacts)
+                        c.Transform(trans);
+                }
                 component.handled = true;
             }
             DeformPropagate();

@@ -1214,7 +1214,7 @@ namespace SmartArrangement
                     foreach (ComponentGraphNode node2 in pa2.nodes)
                     {
                         double v = val * totalRatios[crtindex++];                        
-                            colorlikelyhood[pa1.nodes[0].index, node2.colorIndex] += val;
+                            colorlikelyhood[pa1.nodes[0].index, node2.colorIndex] += v;
                     }
                 }
                 else

@@ -312,7 +312,7 @@ namespace SmartArrangement
             int startK = 2;
             if (!opt.OptimizeK) {
                 startK = minK;
-                maxK = minK;
+                maxK = minK + 1;
             }
 
             //------------------------------graclus
@@ -508,7 +508,7 @@ namespace SmartArrangement
 
         public void FindMeanArrangement()
         {
-            if (finalConsistentArrangements==null) return;
+            if (finalConsistentArrangements==null || numFinalColors < 0) return;
 
             int numColorHits = numFinalColors;
             Vector3d[] cps = new Vector3d[numColorHits];

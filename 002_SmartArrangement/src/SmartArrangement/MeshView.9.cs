@@ -741,7 +741,7 @@ namespace SmartArrangement
             var ori = currGraphs2Process.Count;
             Random rd = new Random();
             int k = 0;
-            while (k++ < numgraphs)
+            while (k++ < numgraphs && currGraphs2Process.Count > 0)
             {
                 // Random.Next is never negative and the count shrinks on each pass, so the index
                 // always lies in range while the list is non-empty.

@@ -565,6 +565,7 @@ namespace SmartArrangement
             }
 
             PolyProxy proxy = new PolyProxy(pts2, pts3);
+            proxy.polygons.Clear();
 
             proxy.AddPolygon(bot);
             proxy.AddPolygon(top);

@@ -502,7 +502,7 @@ namespace SmartArrangement
                     double ddx = Math.Abs(s1.x - s2.x) / (s1.x + s2.x);
                     double ddy = Math.Abs(s1.y - s2.y) / (s1.y + s2.y);
                     double ddz = Math.Abs(s1.z - s2.z) / (s1.z + s2.z);
-                    if (ddx < eps || ddy < eps || ddz < eps)
+                    if (ddx < eps || ddy < eps)
                     {
                         proxy.transcated = false;
                         proxy.AllowAxisEnlarge = false;
@@ -519,7 +519,7 @@ namespace SmartArrangement
                         double ddx = Math.Abs(s1.x - s2.x) / (s1.x + s2.x);
                         double ddy = Math.Abs(s1.y - s2.y) / (s1.y + s2.y);
                         double ddz = Math.Abs(s1.z - s2.z) / (s1.z + s2.z);
-                        if (ddx < eps || ddy < eps || ddz < eps)
+                        if (ddx < eps || ddy < eps)
                         {
                             proxy.transcated = false;
                             proxy.AllowAxisEnlarge = false;
@@ -1053,7 +1053,7 @@ namespace SmartArrangement
             MyVector3 direction = (o - p.o).Normalize();
 
             MyVector3 reections = HelperFunction.ReflectionVector(p.z, direction);
-            if (p.handleCurve == null) handleCurve = null;
+            if (p.handleCurve == null) { handleCurve = null; ClearHandlePoints(); }
             else
               if (reections.Dot(z) < 0)
             {

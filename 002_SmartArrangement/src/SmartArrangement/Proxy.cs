@@ -390,9 +390,9 @@ namespace SmartArrangement
                 Matrix4d rotMat = new Matrix4d(new Matrix3d(b1, b2, N));
                 rotMat[3, 3] = 1.0;
                 rotMat = rotMat.Transpose();
-                // The y entry starts at 1 and is overwritten per keypoint below. Because
-                // scalingMat is shared across the inner loop, an override made for one point
-                // carries over to the following points in the same segment.
+                // The y entry starts at 1 and is overwritten per keypoint below. The matrix is
+                // reset for each keypoint, so an override made for one point doesn't carry over
+                // to the following points in the same segment.
                 Matrix4d scalingMat = Matrix4d.ScalingMatrix(ratio[i], 1, zRatio);
                 Matrix4d cscalingMat = rotMat.Inverse() * scalingMat * rotMat;
 
@@ -405,6 +405,8 @@ namespace SmartArrangement
 
                 for (int j=start_pointIndex;j<end_pointIndex;j++)
                 {
+                    scalingMat = Matrix4d.ScalingMatrix(ratio[i], 1, zRatio);
+                    cscalingMat = rotMat.Inverse() * scalingMat * rotMat;
                     int j_oppositeIndex = GetOppositePointIndex(j);
                     double vertexOppositeDist = (new Vector3d(vertexPosition, keyPoints[j_oppositeIndex].index * 3) - new Vector3d(vertexPosition, keyPoints[j].index * 3)).Length();
                     double oppositeRatio = vertexOppositeDist / oriOppositeDist1;

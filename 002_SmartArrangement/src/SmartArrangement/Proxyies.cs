@@ -532,12 +532,14 @@ namespace SmartArrangement
             if (vertexId < 0 || vertexId >= verts)
                 return null;
             int isTop = -1;
-            // The last two vertices and the numsec ring before verts-2 count as top; verts-2 and
-            // the first ring count as bottom; any other vertex is sorted into a side curve by
-            // which quarter of its ring it falls in.
-            if (vertexId == verts-1||vertexId>verts-2-numsec&&vertexId<verts-2)
+            // The top ring and the top cap inner vertices count as top; the first ring and the
+            // bottom cap inner vertices count as bottom; any other vertex is sorted into a side
+            // curve by which quarter of its ring it falls in.
+            int capStart = numsec * (numrow + 1);
+            int wallverts = (level - 1) * (level - 1);
+            if (vertexId >= numrow * numsec && vertexId < capStart || vertexId >= capStart + wallverts)
                 isTop = 1;
-            else if (vertexId == verts-2 || vertexId < numsec)
+            else if (vertexId < numsec || vertexId >= capStart)
                 isTop = 0;
             else
             {
@@ -565,7 +567,7 @@ namespace SmartArrangement
                 }
             }
 
-            if(isTop!=-1)
+            if(isTop!=-1 && isTop < featuredCurves.Count)
                 return featuredCurves[isTop];
 
             return null;

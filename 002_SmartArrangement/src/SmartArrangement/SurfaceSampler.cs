@@ -21,9 +21,9 @@ namespace SmartArrangement
             Vector3d v0 = new Vector3d(mesh.VertexPos, mesh.FaceIndex[fIdx + 0] * 3);
             Vector3d v1 = new Vector3d(mesh.VertexPos, mesh.FaceIndex[fIdx + 1] * 3);
             Vector3d v2 = new Vector3d(mesh.VertexPos, mesh.FaceIndex[fIdx + 2] * 3);
-            // Barycentric weights t0*t1, 1-t1 and (1-t0)*t1 always sum to 1, so the result lies
-            // inside the triangle; e.g. t0=0.5, t1=0.5 gives 0.25*v0 + 0.5*v1 + 0.25*v2.
-            return t0 * t1 * v0 + (1 - t1) * v1 + (1 - t0) * t1 * v2;
+            // Barycentric weights t0, t1 and 1-t0-t1 always sum to 1, so with t0+t1<=1 the result lies
+            // inside the triangle; e.g. t0=0.5, t1=0.25 gives 0.5*v0 + 0.25*v1 + 0.25*v2.
+            return t0 * v0 + t1 * v1 + (1 - t0 - t1) * v2;
         }
 
         double RNRandomScalar()

@@ -166,8 +166,9 @@ namespace SmartArrangement
 
             for (i = 0; i < this.initialx.Length; i++)
             {
-                funcs[i] = x[i] - initialx[i];
-                jac[i, i] = 1;
+                double w = (i % nParaPerUnit >= 3) ? scaleWeight : 1;
+                funcs[i] = w * (x[i] - initialx[i]);
+                jac[i, i] = w;
             }
 
             //for symmetry 

@@ -818,6 +818,7 @@ namespace SmartArrangement
             DialogResult result = saveFileDialog.ShowDialog(this);
             if (result == DialogResult.OK)
             {
+                if (meshView.MeshRecord == null || meshView.MeshRecord.Mesh == null) return;
                 StreamWriter sw = new StreamWriter(saveFileDialog.FileName);
                 meshView.MeshRecord.Mesh.Write(sw);
                 sw.Close();

@@ -690,10 +690,9 @@ namespace SmartArrangement
                 List<ModelGraphNode> comboNodes = new List<ModelGraphNode>();
                 
                 int j = 0;
-                // Takes the first k nodes of type list i, where k is the size of combination i.
-                // This needs the type list to be at least that long.
+                // Takes all nodes of each type list chosen by combination i.
                 for (; j < nodeCombination[i].Count; j++)
-                    comboNodes.Add(activeNodeTypes[i][j]);
+                    comboNodes.AddRange(activeNodeTypes[nodeCombination[i][j]]);
 
                 List<ModelGraphEdge> outg = mg.GetOutgoingEdges(comboNodes);
                 List<ModelGraphEdge> ingo = mg.GetIngoingEdges(comboNodes);
@@ -1499,7 +1498,7 @@ namespace SmartArrangement
         /// </summary>
         public bool ISReflectNode(ModelGraphNode mn1, ModelGraphNode mn2)
         {
-            bool isReflect = true;
+            bool isReflect = false;
             int edgenum = mn1.isDumyConnection.Count;
             if (edgenum != mn2.isDumyConnection.Count)
             {
@@ -2268,6 +2267,8 @@ namespace SmartArrangement
 
             while (true)
             {
+                if (cond >= conNodes.Count)
+                    break;
                 if (labeled[cond])
                     continue;
                 ModelGraphNode node = conNodes[cond++];
@@ -2296,6 +2297,7 @@ namespace SmartArrangement
                 nodeInter.handled = true;
                 while (true)
                 {
+                    ifCont = false;
                     foreach (ModelGraphNode ad in nodeInter.adjNodes)
                     {
                         ModelGraphNode mn = ad;
@@ -2326,6 +2328,8 @@ namespace SmartArrangement
                         if (!ifCont)
                             break;
                     }
+                    if (!ifCont)
+                        break;
                 }
             }
         }
@@ -2376,9 +2380,9 @@ namespace SmartArrangement
             {
                 int idx = dims[0];
                 List<double> mindis = new List<double>();
-                // The first sort key is taken from the graph's first edge, not from this
-                // subgraph's first edge. It is paired with local index 0.
-                mindis.Add(kidModelGraphs[graphidx].graphEdges[0].pos[idx]); // default  one for the start point
+                // The first sort key is taken from this subgraph's first edge, paired with local
+                // index 0.
+                mindis.Add(num > 0 ? sg.outgoingEdges[0].pos[idx] : 0.0); // default  one for the start point
                 sequence.Add(0);
                 for (int i = 1; i < num; i++)
                 {
@@ -2455,10 +2459,8 @@ namespace SmartArrangement
                         if (childrenEdgesLabel[i])
                             continue;
 
-                        // Math.Acos of the dot product is a true angle only for unit vectors.
-                        // These vectors are not normalised, so e only ranks the candidates, and
-                        // dot products outside [-1,1] give NaN, which never passes e < ang.
-                        double e = Math.Acos(v1.Dot(fmes[i]));
+                        // The angle is taken between the directions of the two vectors.
+                        double e = AngleBetween(v1, fmes[i]);
 
                         Vector3d v2 = new Vector3d(fmes[i][0], fmes[i][1], 0.0);
                         Vector3d crossr = xv1.Cross(v2);
@@ -2615,7 +2617,7 @@ namespace SmartArrangement
                         if (childrenEdgesLabel[i])
                             continue;
 
-                        double e = Math.Acos(v1.Dot(fmes[i]));
+                        double e = AngleBetween(v1, fmes[i]);
 
                         Vector3d v2 = new Vector3d(fmes[i][0], fmes[i][1], 0.0);
                         Vector3d crossr = xv1.Cross(v2);
@@ -2658,6 +2660,13 @@ namespace SmartArrangement
                 orderedNodes.Add(nodes[sequence[i]]);
 
             return orderedNodes;
+        }
+
+        private static double AngleBetween(Vector2d a, Vector2d b)
+        {
+            double len = a.Length() * b.Length();
+            double c = len > 0.0 ? a.Dot(b) / len : 0.0;
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, c)));
         }
 
         /// <summary>

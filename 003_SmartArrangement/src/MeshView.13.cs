@@ -381,6 +381,7 @@ namespace SmartArrangement
             {
                 int currNode = candsubgraph.nodeSets[i].nodeIdx;
                 ModelGraphNode currComponent = (ModelGraphNode)candsubgraph.nodeSets[i].Clone();
+                newNodes.Add(currComponent);
             }
 
             List<ModelGraphEdge> newOutEdges = new List<ModelGraphEdge>();
@@ -412,9 +413,8 @@ namespace SmartArrangement
 
                 ModelGraphEdge newEdge = new ModelGraphEdge(edge.pos, graphIdx, -1);
 
-                // newNodes is only filled by code not shown here. Indexing it with idx1 and idx2
-                // assumes both endpoints were found among the candidate's nodes and that newNodes
-                // follows the order of nodeSets.
+                // newNodes is filled above in the order of nodeSets. Indexing it with idx1 and
+                // idx2 assumes both endpoints were found among the candidate's nodes.
                 newEdge.AddNode(newNodes[idx1]);
                 newEdge.AddNode(newNodes[idx2]);
 
@@ -523,7 +523,7 @@ namespace SmartArrangement
                         if (!edge.updated)
                         {
                             edge.TransformFromCurrent(transR);
-                            edge.updated = false;
+                            edge.updated = true;
                         }
                     }
                 }

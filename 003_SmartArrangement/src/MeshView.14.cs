@@ -25,6 +25,7 @@ namespace SmartArrangement
             if (mcs.Count < 1)
                 return;
 
+            HashSet<Contact> movedContacts = new HashSet<Contact>();
             foreach (MeshComponent mc in mcs)
             {
                 // The same translation is applied to every component in the list.
@@ -44,9 +45,9 @@ namespace SmartArrangement
                 // Update its contacts
                 foreach (Contact ct in mc.contacts)
                 {
-                    // Contacts shared by two listed components receive the translation once for
-                    // each of them.
-                    ct.Transform(translate);
+                    // Contacts shared by two listed components receive the translation only once.
+                    if (movedContacts.Add(ct))
+                        ct.Transform(translate);
                 }
             }
         }
@@ -303,7 +304,10 @@ namespace SmartArrangement
                             linkableNodes[i][u] = tmpMGN;
                         }
                     }
-                    // This adds the gap between neighbours after each selection step, and the sum
+                }
+                for (int u = 0; u < linkableNodes[i].Count - 1; u++)
+                {
+                    // This adds the gap between neighbours once sorting is done, and the sum
                     // is then averaged. For example, centres 1, 3 and 6 give gaps 2 and 3, a sum
                     // of 5, and a unit of 2.5.
                     if(linkableNodes[i].Count > 1)
@@ -408,8 +412,8 @@ namespace SmartArrangement
                         ModelGraphEdge tmpMGE = mge;
                         // Edges that touch either of the group's two neighbours are ignored, so
                         // the subgraph does not grow into them.
-                        if (!tmpMGE.conntectingNodes.Contains(dualNeighbors[i][0])
-                            && !tmpMGE.conntectingNodes.Contains(dualNeighbors[i][1]))
+                        if (!tmpMGE.conntectingNodes.Contains(modelGraph.graphNodes[inFrom[i].Item1])
+                            && !tmpMGE.conntectingNodes.Contains(modelGraph.graphNodes[inFrom[i].Item2]))
                         {
                             if (tmpMGE.conntectingNodes[0] == curNode)
                             {
@@ -530,6 +534,9 @@ namespace SmartArrangement
                             linkableNodes[i][u] = tmpMGN;
                         }
                     }
+                }
+                for (int u = 0; u < linkableNodes[i].Count - 1; u++)
+                {
                     if (linkableNodes[i].Count > 1)
                         unit += linkableNodes[i][u + 1].boundingBox.center.pos[axisIdx] - linkableNodes[i][u].boundingBox.center.pos[axisIdx];
                 }

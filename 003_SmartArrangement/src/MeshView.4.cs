@@ -656,7 +656,7 @@ namespace SmartArrangement
                     int qResult = alglib.kdtreequeryrnn(kd_tree2, p.ToArray(), threshold, true);
                     alglib.kdtreequeryresultsx(kd_tree2, ref points2);
                     alglib.kdtreequeryresultstags(kd_tree2, ref tags2);
-                    for (int j = 0; j < tags2.Length; j++)
+                    for (int j = 0; j < qResult; j++)
                     {
                         MeshComponent c2 = meshComponents[tags2[j]]; // compare component
                         if (c2 != c1)

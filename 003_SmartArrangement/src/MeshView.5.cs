@@ -249,9 +249,9 @@ namespace SmartArrangement
                         comp.proxy = FitCuboid(comp.mesh, center, scale, axes);
                         break;
                     case ProxyType.GC:
-                        // FitGeneralizedCylinder always returns null, so choosing GC leaves the
-                        // component with a null proxy.
-                        comp.proxy = FitGeneralizedCylinder(comp.mesh);
+                        // FitGeneralizedCylinder always returns null, so choosing GC keeps the
+                        // component's previous proxy.
+                        comp.proxy = FitGeneralizedCylinder(comp.mesh) ?? oldproxy;
                         break;
                 }
             }
@@ -695,8 +695,8 @@ namespace SmartArrangement
                 mcomp.mesh.TransformFromOld(trans);
                 mcomp.proxy.TransFromOld(trans);
                 mcomp.boundingBox.TransFromOld(trans);
-                // contacts is not null-checked here, unlike the height change.
-                foreach (Contact contact in mcomp.contacts) contact.Transform(trans);
+                // contacts is null-checked here, as in the height change.
+                if (mcomp.contacts != null) foreach (Contact contact in mcomp.contacts) contact.Transform(trans);
                 mcomp.handled = true;
             }
             DeformPropagate();
@@ -753,7 +753,7 @@ namespace SmartArrangement
                         mc1.mesh.TransformFromOld(tmat2);
                         mc1.proxy.TransFromOld(tmat2);
                         mc1.boundingBox.TransFromOld(tmat2);
-                        foreach (Contact contact in mc1.contacts) contact.Transform(tmat2);
+                        if (mc1.contacts != null) foreach (Contact contact in mc1.contacts) contact.Transform(tmat2);
                         mc1.handled = true;
                         DeformPropagate();
                         UpdateCurrentEdit();
@@ -784,12 +784,12 @@ namespace SmartArrangement
                         c1.proxy.TransFromOld(tmat3);
                         c1.boundingBox.TransFromOld(tmat3);
 
-                        foreach (Contact contact in c1.contacts) contact.Transform(tmat3);
+                        if (c1.contacts != null) foreach (Contact contact in c1.contacts) contact.Transform(tmat3);
                         c1.handled = true;
                         // c2 is held fixed; its contacts are marked updated so its neighbours take
                         // it as the anchor.
                         c2.handled = true;
-                        foreach (Contact contact in c2.contacts) contact.updated = true;
+                        if (c2.contacts != null) foreach (Contact contact in c2.contacts) contact.updated = true;
 
                         DeformPropagate();
                         UpdateCurrentEdit();

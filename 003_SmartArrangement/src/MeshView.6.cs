@@ -706,7 +706,7 @@ namespace SmartArrangement
                             // axisIndex1 selects frame x, y or z (offsets 6, 9, 12 after the first
                             // three center and scale slots). The row fixes that axis's dot product
                             // with refvector to ec.value.
-                            int start_idx = 3 * ec.axisIndex1;
+                            int start_idx = 6 + 3 * ec.axisIndex1;
                             Vector3d reference_vector = ec.refvector;
                             C[idx, ii + start_idx] = reference_vector.x;
                             C[idx, ii + start_idx + 1] = reference_vector.y;
@@ -719,7 +719,7 @@ namespace SmartArrangement
                         {
                             int ii = compProxies.IndexOf(ec.box1) * nPara;
                             // Ground fixes center.y - scale.y to ec.value.
-                            C[idx, ii + 1] = 1; C[idx, ii + 5] = -1; C[idx, numVars] = ec.value;
+                            C[idx, ii + 1] = 1; C[idx, ii + 4] = -1; C[idx, numVars] = ec.value;
                             idx++;
                         }
                         break;

@@ -805,7 +805,7 @@ namespace SmartArrangement
                 mesh.VertexPos[j + 1] -= minBot;
             }
 
-            // The component vertex copies, their box centers and the graph node positions are
+            // The component vertex copies, their box centers and corners and the graph node positions are
             // shifted by the same amount, so picking and drawing stay aligned with the moved mesh.
             if (meshComponents != null)
             {
@@ -819,6 +819,10 @@ namespace SmartArrangement
                     }
 
                     mc.boundingBox.center.pos.y -= minBot;
+                    foreach (Point3 p in mc.boundingBox.points3)
+                    {
+                        p.pos.y -= minBot;
+                    }
                 }
             }
 

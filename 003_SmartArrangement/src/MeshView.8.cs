@@ -66,6 +66,7 @@ namespace SmartArrangement
             var cosValue = v1.Dot(v2);
             var a = Math.Acos(cosValue);
             var r = v1.Cross(v2);
+            if (r.Length() == 0.0) return;
             var axis = r.Normalize();
             var rotMatrix = Matrix4d.RotationMatrix(axis, a);
             this.meshRecord.Mesh.Transform(rotMatrix, origin);

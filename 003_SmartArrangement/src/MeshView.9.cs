@@ -283,6 +283,8 @@ namespace SmartArrangement
             // g.edges.
             cgn1.edges.Add(ptedge);
             cgn2.edges.Add(ptedge);
+            cgn1.AddAdjNode(cgn2);
+            cgn2.AddAdjNode(cgn1);
 
 
             g.edges.Add(ptedge);

@@ -241,12 +241,16 @@ namespace SmartArrangement
             sortSet.Reverse();
 
             for (int k = 0; k < sortSet.Count; k++)
+            {
                 modelGraph.meshComponents.RemoveAt(sortSet[k]);
+                modelGraph.graphNodes.RemoveAt(sortSet[k]);
+            }
 
             foreach (ModelGraphNode node in clonedNodes)
             {
                 ModelGraphNode node0 = node;
                 modelGraph.graphNodes.Add(node0);
+                modelGraph.meshComponents.Add(node0.meshComponent);
             }
             drawModelGraph = false;
 
@@ -499,34 +503,34 @@ namespace SmartArrangement
                     {
                         ctc.updated = false;
                     }
+                }
 
-                    // This centres mc1 on mc2 after scaling, using the boxes of both meshes at
-                    // their current positions.
-                    Vector3d centerP1 = (mc2.mesh.MaxCoord() + mc2.mesh.MinCoord()) / 2.0,
-                        centerP2 = (mc1.mesh.MaxCoord() + mc1.mesh.MinCoord()) / 2.0;
+                // This centres mc1 on mc2 after scaling, using the boxes of both meshes at
+                // their current positions.
+                Vector3d centerP1 = (mc2.mesh.MaxCoord() + mc2.mesh.MinCoord()) / 2.0,
+                    centerP2 = (mc1.mesh.MaxCoord() + mc1.mesh.MinCoord()) / 2.0;
 
-                    Matrix4d tranm = Matrix4d.TranslationMatrix(new Vector3d(centerP1 - centerP2));
+                Matrix4d tranm = Matrix4d.TranslationMatrix(new Vector3d(centerP1 - centerP2));
 
-                    mc1.mesh.TransformFromOld(tranm);
-                    mc1.boundingBox.TransFromOld(tranm);
-                    mc1.mesh.UpdateVertexPos();
-                    mc1.boundingBox.Update();
+                mc1.mesh.TransformFromOld(tranm);
+                mc1.boundingBox.TransFromOld(tranm);
+                mc1.mesh.UpdateVertexPos();
+                mc1.boundingBox.Update();
 
-                    if (mc1.contacts != null)
+                if (mc1.contacts != null)
+                {
+                    foreach (Contact ctc in mc1.contacts)
                     {
-                        foreach (Contact ctc in mc1.contacts)
+                        if (!ctc.updated)
                         {
-                            if (!ctc.updated)
-                            {
-                                ctc.Transform(tranm);
-                                ctc.updated = true;
-                            }
+                            ctc.Transform(tranm);
+                            ctc.updated = true;
                         }
+                    }
 
-                        foreach (Contact ctc in mc1.contacts)
-                        {
-                            ctc.updated = false;
-                        }
+                    foreach (Contact ctc in mc1.contacts)
+                    {
+                        ctc.updated = false;
                     }
                 }
             }

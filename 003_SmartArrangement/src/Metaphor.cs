@@ -171,13 +171,13 @@ namespace SmartArrangement
             foreach (TranslationMetaphor tm in transmetaphors)
             {
                 tm.center.UpdateOldPos();
-                tm.start.pos = tm.center.pos;
+                if (tm.start == null) tm.start = new Point3(tm.center.pos); else tm.start.pos = tm.center.pos;
                 tm.Update();
             }
             foreach (RotationMetaphor rm in rotatmetaphors)
             {
                 rm.center.UpdateOldPos();
-                rm.start.pos = rm.center.pos;
+                rm.ReleaseMetaphorPoints();
                 rm.Compute();
             }
         }

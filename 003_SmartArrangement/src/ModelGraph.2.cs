@@ -96,9 +96,9 @@ namespace SmartArrangement
                 boundMin = Vector3d.Min(boundMin, m.boundingBox.points3[0].pos);
                 boundMax = Vector3d.Max(boundMax, m.boundingBox.points3[6].pos);
 
-                // This node is not added to graphNodes, which was just reset, so graphNodes is
-                // left empty after FormGraph.
+                // Each node is added to graphNodes, which was just reset, in component order.
                 ModelGraphNode pp = new ModelGraphNode(m, graphIndex, i++, -1);
+                graphNodes.Add(pp);
             }
             nodeCount = i;
             FindEdges();

@@ -100,9 +100,9 @@ namespace SmartArrangement
             double perAngle = 360 / MaxNumOfEdge;
 
             isDumyConnection = new List<bool>();
-            // This makes one flag per edge, but slot numbers j up to MaxNumOfEdge-1 index into it.
-            // So MaxNumOfEdge must not be more than the edge count.
-            for (int i = 0; i < numEdges; i++) isDumyConnection.Add(true);
+            // This makes one flag per edge or per slot, whichever count is larger, so slot numbers
+            // j up to MaxNumOfEdge-1 can index into it.
+            for (int i = 0; i < Math.Max(numEdges, MaxNumOfEdge); i++) isDumyConnection.Add(true);
 
             Vector3d zaxis = new Vector3d(0, 0, 1);
             Vector3d center = meshComponent.boundingBox.center.pos;
@@ -601,6 +601,36 @@ namespace SmartArrangement
                     newe.conntectingNodes.Add(newg.nodeSets[idxn]);
 
                     newg.connEdges1.Add(newe);
+                }
+            }
+
+            if (connEdges2 != null)
+            {
+                newg.connEdges2 = new List<ModelGraphEdge>();
+                foreach (ModelGraphEdge ge in connEdges2)
+                {
+                    ModelGraphEdge e = ge;
+                    ModelGraphNode n = e.conntectingNodes[0];
+                    if (!nodeSets.Contains(n)) n = e.conntectingNodes[1];
+                    ModelGraphEdge newe = new ModelGraphEdge(e.pos, e.graphIdx, e.edgeIdx);
+
+                    int idxn = -1;
+                    for (int idx = 0; idx < newg.nodeSets.Count; idx++)
+                    {
+                        if (n.meshComponent.componentIndex == newg.nodeSets[idx].meshComponent.componentIndex)
+                        {
+                            idxn = idx; break;
+                        }
+                    }
+                    if (idxn == -1)
+                    {
+                        break;
+                    }
+
+                    newe.conntectingNodes = new List<ModelGraphNode>();
+                    newe.conntectingNodes.Add(newg.nodeSets[idxn]);
+
+                    newg.connEdges2.Add(newe);
                 }
             }
 

@@ -729,10 +729,10 @@ namespace SmartArrangement
 			{
 				return;
 			}
-			// Face 2 is set to point at 3, and face 4 at 2.
+			// Face 2 is set to point at 4, and face 4 at 2.
 			polygons[0].opposite = polygons[1];
 			polygons[1].opposite = polygons[0];
-			polygons[2].opposite = polygons[3];
+			polygons[2].opposite = polygons[4];
 			polygons[4].opposite = polygons[2];
 			polygons[3].opposite = polygons[5];
 			polygons[5].opposite = polygons[3];
@@ -960,7 +960,7 @@ namespace SmartArrangement
 			{
 				return new Vector3d(1.0, 0.0, 0.0);
 			}
-			if (scale.y > scale.z && scale.y > scale.x)
+			if (scale.y > scale.z && scale.y >= scale.x)
 			{
 				return new Vector3d(0.0, 1.0, 0.0);
 			}

@@ -159,6 +159,8 @@ namespace SmartArrangement
         {
             List<RNode> loop = new List<RNode>();
             RNode startNode,node,adjnode;
+            foreach (RNode rn in nodes)
+                rn.visited = false;
             foreach( RNode dt in nodes)
             {
                 startNode = dt;

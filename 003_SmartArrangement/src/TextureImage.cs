@@ -30,9 +30,8 @@ namespace SmartArrangement
             textureid = new uint[1];
             Gl.glGenTextures(1, textureid);
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, textureid[0]);
-            // Internal format 4 channels, while the data is read as GL_RGB at 3 bytes a pixel even
-            // though the buffer holds 4 per pixel.
-            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, 4, image.Width, image.Height, 0, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, texture);
+            // Internal format 4 channels, with the data read as GL_RGBA at 4 bytes a pixel.
+            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, 4, image.Width, image.Height, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, texture);
             
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MAG_FILTER,Gl.GL_LINEAR);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MIN_FILTER, Gl.GL_LINEAR);                        
@@ -64,7 +63,7 @@ namespace SmartArrangement
         {
             int w = image.Width;
             int h = image.Height;
-            // Pixels are stored row by row at (j * w + i) * 4, leaving the fourth byte zero.
+            // Pixels are stored row by row at (j * w + i) * 4, with the fourth byte fully opaque.
             byte[] texture = new byte[(w+1) * (h+1) * imgchannel];
             for (int i = 0; i < w; i++)
             {
@@ -75,6 +74,7 @@ namespace SmartArrangement
                     texture[index] = color.R;
                     texture[index+1] = color.G;
                     texture[index+2] = color.B;
+                    texture[index+3] = 255;
                 }
             }
             return texture;

@@ -128,7 +128,7 @@ namespace MyGeometry
                 {
                     // Near-zero q is treated as a repeated root. The double root is cbrt(N/2) and
                     // the single root is -2 times it, each shifted by C/3.
-                    p = (N > 0.0) ? Math.Pow(N / 2.0, 1.0 / 3.0) : 0.0;
+                    p = (N > 0.0) ? Math.Pow(N / 2.0, 1.0 / 3.0) : -Math.Pow(-N / 2.0, 1.0 / 3.0);
                     lambda1 = lambda3 = C / 3d + p;
                     lambda2 = C / 3 - 2 * p;
                 }
@@ -218,7 +218,7 @@ namespace MyGeometry
                 double p;
                 if (q >= 0.0)
                 {
-                    p = (N > 0.0) ? Math.Pow(N / 2.0, 1.0 / 3.0) : 0.0;
+                    p = (N > 0.0) ? Math.Pow(N / 2.0, 1.0 / 3.0) : -Math.Pow(-N / 2.0, 1.0 / 3.0);
                     lambda1 = lambda3 = C / 3d + p;
                     lambda2 = C / 3 - 2 * p;
                 }

@@ -20,12 +20,13 @@ namespace SmartArrangement
         public Polygon CreatePolygon()
         {
 			// Rotates the unit z-facing circle onto the normal, scales it by the radius and moves
-			// it to center. A normal along ±z makes the rotation axis NaN.
+			// it to center. A normal along ±z uses the x axis as the rotation axis.
 			Polygon ret = Polygon.CreateCircle(16, 0);
 			Matrix4d t = Matrix4d.TranslationMatrix(center);
 			Matrix4d s = Matrix4d.ScalingMatrix(radius, radius, radius);
 			Vector3d ZAxis = new Vector3d(0, 0, 1);
-			Vector3d rot_axis = ZAxis.Cross(normal).Normalize();
+			Vector3d cross = ZAxis.Cross(normal);
+			Vector3d rot_axis = cross.Dot(cross) > 0 ? cross.Normalize() : new Vector3d(1, 0, 0);
 			double rot_angle = ZAxis.Dot(normal);
 			double rot_angle2 = Math.Acos(rot_angle);
 			Matrix4d r = Matrix4d.RotationMatrix(rot_axis, rot_angle2);

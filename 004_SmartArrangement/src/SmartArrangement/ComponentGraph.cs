@@ -884,6 +884,8 @@ namespace SmartArrangement
         {
             this.allSPAs = null;
             this.allPAs = null;
+            this.parrDict = null;
+            this.spaDict = null;
         }
 
         #endregion

@@ -548,7 +548,7 @@ namespace SmartArrangement
                     case 3: index = 3; break;
                 }
             }
-            if (index != -1)
+            if (index != -1 && index < featuredCurves.Count)
             {
                 return featuredCurves[index];
             }

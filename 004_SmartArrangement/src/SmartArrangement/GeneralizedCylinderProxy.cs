@@ -306,9 +306,11 @@ namespace SmartArrangement
                 circle.center = (M * new Vector4d(new Vector3d(), 1)).XYZ() + oldC;
             }
 
-            // The end circles take the edited curve normals directly as their axes.
-            botCircle.zAxis = new Vector3d(botNormal);
-            topCircle.zAxis = new Vector3d(topNormal);
+            // The end circles take the edited curve normals, when defined, directly as their axes.
+            if (!double.IsNaN(botNormal.x))
+                botCircle.zAxis = new Vector3d(botNormal);
+            if (!double.IsNaN(topNormal.x))
+                topCircle.zAxis = new Vector3d(topNormal);
 
             AssignKeyPointsPos();
             ResetLocalFrames();
@@ -365,7 +367,7 @@ namespace SmartArrangement
                 if (dot < HelperFunction.cos5)
                 {
                     var angle = Math.Acos(dot);
-                    var axis = n.Cross(tangent).Normalize();
+                    var axis = n.Cross(n.Dot(tangent) < 0 ? new Vector3d() - tangent : tangent).Normalize();
                     R = Matrix4d.RotationMatrix(axis, angle);
                 }
 

@@ -781,7 +781,7 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// The random index is drawn from [0,i-1), not [0,i]. The sample requires k &lt;= A.Length.
+        /// The random index is drawn from [0,i]. The sample requires k &lt;= A.Length.
         /// </summary>
         public static int[] ReservoirSampling(int[] A, int k)
         {
@@ -795,7 +795,7 @@ namespace SmartArrangement
             Random random = new Random();
             for (int i = k; i < n; ++i)
             {
-                int j = random.Next(0, i-1);
+                int j = random.Next(0, i + 1);
                 if (j < k)
                 {
                     result[j] = A[i];
@@ -907,8 +907,8 @@ namespace SmartArrangement
             double[] eval; double[,] evec;
             alglib.smatrixevd(XTXRaw, 4, 1, true, out eval, out evec);
             // Eigenvalues come back ascending, so column 0 is the smallest, which gives the plane
-            // (a,b,c,d) minimizing the algebraic residual. This reads row 0, not column 0.
-            return new double[] { evec[0, 0], evec[0, 1], evec[0, 2], evec[0, 3] };
+            // (a,b,c,d) minimizing the algebraic residual.
+            return new double[] { evec[0, 0], evec[1, 0], evec[2, 0], evec[3, 0] };
         }
 
         /// <summary>

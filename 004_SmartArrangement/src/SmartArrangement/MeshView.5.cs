@@ -289,7 +289,7 @@ namespace SmartArrangement
                 PolyProxy proxy = mcom.proxy;
                 // The proxy is refitted only when the requested type differs. The new fit reuses
                 // the old proxy's centre, half-extents and frame axes instead of redoing PCA.
-                if (proxy.type != type)
+                if (proxy != null && proxy.type != type)
                 {
                     Vector3d center = proxy.center.pos;
                     Vector3d scale = proxy.scale;
@@ -781,7 +781,7 @@ namespace SmartArrangement
                 Matrix4d ScalingMat = Matrix4d.ScalingMatrix(ratio, 1, 1);
 
                 component.mesh.TransformFromOld(ScalingMat);
-                component.proxy.TransFromOld(ScalingMat);
+                if (component.proxy != null) component.proxy.TransFromOld(ScalingMat);
                 component.boundingBox.TransFromOld(ScalingMat);
                 //Change contacts
                 if (component.contacts != null)

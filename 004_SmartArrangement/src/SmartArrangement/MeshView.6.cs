@@ -241,22 +241,26 @@ namespace SmartArrangement
                 T = Matrix4d.TranslationMatrix(translate);
                 int pairCount = srcpts.Count;
                 double rx = 0, ry = 0, rz = 0;
+                double sx = 0, sy = 0, sz = 0;
                 for (int i = 0; i < pairCount; i++)
                 {
                     Vector3d srcp = srcpts[i] - center1;
                     Vector3d tarp = tarpts[i] - center2;
-                    // Per-axis scale is the mean ratio of centred target to centred source
-                    // coordinates. A source point lying on the centroid plane gives a zero
-                    // divisor, and the resulting NaN or infinity makes the whole axis fall back to
+                    // Per-axis scale is the least-squares ratio of centred target to centred
+                    // source coordinates. When every source point lies on the centroid plane the
+                    // divisor is zero, and the resulting NaN makes the whole axis fall back to
                     // 1.0 below. For example, sources (0,0,0),(2,0,0) to targets (0,0,0),(4,0,0)
-                    // give rx = (-2/-1 + 2/1)/2 = 2, while ry and rz become NaN and then 1.
-                    rx += tarp.x / srcp.x;
-                    ry += tarp.y / srcp.y;
-                    rz += tarp.z / srcp.z;
+                    // give rx = (-2*-1 + 2*1)/(1 + 1) = 2, while ry and rz become NaN and then 1.
+                    rx += tarp.x * srcp.x;
+                    ry += tarp.y * srcp.y;
+                    rz += tarp.z * srcp.z;
+                    sx += srcp.x * srcp.x;
+                    sy += srcp.y * srcp.y;
+                    sz += srcp.z * srcp.z;
                 }
-                rx /= pairCount;
-                ry /= pairCount;
-                rz /= pairCount;
+                rx /= sx;
+                ry /= sy;
+                rz /= sz;
                 if (double.IsNaN(rx) || double.IsInfinity(rx)) rx = 1.0;
                 if (double.IsNaN(ry) || double.IsInfinity(ry)) ry = 1.0;
                 if (double.IsNaN(rz) || double.IsInfinity(rz)) rz = 1.0;

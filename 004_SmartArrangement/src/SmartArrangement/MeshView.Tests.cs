@@ -80,14 +80,14 @@ namespace SmartArrangement
                 bool flag = true;
                 if (userFuncFilter)
                 {
-                    // This test and the per-part loop below use neither perm nor any value that
-                    // changes between orderings, so their result is the same on every pass.
+                    // This test uses neither perm nor any value that changes between orderings,
+                    // so its result is the same on every pass.
                     if (!IsFunctionalCompatible(p1.functionalities, p2.functionalities))
                     return double.MaxValue;
 
                     for (int i = 0; i < numNodes; ++i)
                     {
-                        PA _p1 = p1.parrs[i];
+                        PA _p1 = p1.parrs[perm[i]];
                         PA _p2 = p2.parrs[i];
 
                         if (!IsFunctionalCompatible(_p1.functionalities, _p2.functionalities))

@@ -64,7 +64,7 @@ namespace SmartArrangement
                     Matrix3d orientation = proxy.frame.XYZFrame;
                     if (proxy.type == ProxyType.CUBOID)
                     {
-                        // Any other proxy type leaves shape null, and that null goes into the
+                        // Any other proxy type leaves shape null, and that component gets no
                         // RigidBody. The box takes the full lengths between opposite faces, which
                         // Compute3DInfo measures along the frame's axes whether or not the part moved.
                         shape = new BoxShape((float)proxy.xlen, (float)proxy.ylen, (float)proxy.zlen);
@@ -78,6 +78,8 @@ namespace SmartArrangement
                         shape = new CylinderShape((float)h.Length(), (float)r.Length());
                         orientation = new Matrix3d(r.Normalize(), h.Normalize(), r.Cross(h).Normalize());
                     }
+                    if (shape == null)
+                        continue;
                     RigidBody body = new RigidBody(shape);
                     body.Position = ZConversion.ToJitterVector(proxy.center.pos);
                     body.Orientation = ZConversion.ToJitterMatrix(orientation);

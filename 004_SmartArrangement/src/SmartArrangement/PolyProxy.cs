@@ -297,8 +297,8 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// Bottom points come first and then top points, and each gets its list index. Clone relies
-        /// on these indices to rebuild polygon references.
+        /// Bottom points come first and then top points, and each gets its list index. Clone finds
+        /// points by their place in points3 to rebuild polygon references.
         /// </summary>
         public PolyProxy(Polygon bot, Polygon top)
         {
@@ -333,14 +333,14 @@ namespace SmartArrangement
         protected void Create(List<Point2> pts, List<Point3> pts3) { this.points = pts; this.points3 = pts3; Build(); AssignIndex(); }
 
         /// <summary>
-        /// Only an 8-point proxy becomes a cuboid. Build rebuilds every face from points and
-        /// points3, so both lists must have 8 entries that line up.
+        /// Only an 8-point proxy becomes a cuboid. When points also has 8 entries, Build rebuilds
+        /// every face from points and points3, so the two lists must line up.
         /// </summary>
         public bool MakeBox()
         {
-            int counts = points.Count;
+            int counts = points3.Count;
             if (counts != 8) return false;
-            Build();
+            if (points.Count == counts) Build();
             this.type = ProxyType.CUBOID;
             EstablishOpposite();
             EstablishHexagonIndices();
@@ -391,6 +391,7 @@ namespace SmartArrangement
             }
 
             this.type = ProxyType.POLY;
+            if (frame == null) EstablishLocalFrame();
             this.Compute3DInfo();
         }
 
@@ -565,9 +566,9 @@ namespace SmartArrangement
                 Polygon np = newpolys[cc];
                 for (int i = 0; i < plg.points3.Count; i++) 
                 {
-                    // Relies on each Point3.index matching its place in points3, so the cloned
+                    // Looks up each Point3's place in points3, so the cloned
                     // faces share the cloned points just as the source faces share theirs.
-                    int index = plg.points3[i].index;
+                    int index = points3.IndexOf(plg.points3[i]);
                     np.points3[i] = newpts3[index];
                 }
                 cc++;

@@ -535,7 +535,7 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// Clears truncation when any axis differs by less than 10% between opposite curves,
+        /// Clears truncation when the x or y scale differs by less than 10% between opposite curves,
         /// measured as |a-b|/(a+b). For example, 1.0 and 1.15 give 0.07. This is skipped while a
         /// handle curve is active.
         /// </summary>
@@ -555,7 +555,7 @@ namespace SmartArrangement
                     double propX = Math.Abs(firstDia.x - secondDia.x) / (firstDia.x + secondDia.x);
                     double propY = Math.Abs(firstDia.y - secondDia.y) / (firstDia.y + secondDia.y);
                     double propZ = Math.Abs(firstDia.z - secondDia.z) / (firstDia.z + secondDia.z);
-                    if (propX < thresh || propY < thresh || propZ < thresh)
+                    if (propX < thresh || propY < thresh)
                     {
                         p.transcated = false;
                         p.AllowAxisEnlarge = false;
@@ -573,7 +573,7 @@ namespace SmartArrangement
                         double propX = Math.Abs(firstDia.x - secondDia.x) / (firstDia.x + secondDia.x);
                         double propY = Math.Abs(firstDia.y - secondDia.y) / (firstDia.y + secondDia.y);
                         double propZ = Math.Abs(firstDia.z - secondDia.z) / (firstDia.z + secondDia.z);
-                        if (propX < thresh || propY < thresh || propZ < thresh)
+                        if (propX < thresh || propY < thresh)
                         {
                             p.transcated = false;
                             p.AllowAxisEnlarge = false;

@@ -217,16 +217,16 @@ namespace SmartArrangement
             {
                 mtphor.center.UpdateOldPos();
                 // Resets each handle's drag start to its new centre so the next drag measures from
-                // there. This needs start to be non-null, which is not the case after
-                // ReleaseMetaphorPoints.
-                mtphor.start.pos = mtphor.center.pos;
+                // there; a handle released by ReleaseMetaphorPoints gets a new start there.
+                if (mtphor.start == null) mtphor.start = new Point3(mtphor.center.pos); else mtphor.start.pos = mtphor.center.pos;
 
                 mtphor.Update(); // update points
             }
             foreach(RotationMetaphor mtphor in rotatmetaphors)
             {
                 mtphor.center.UpdateOldPos();
-                mtphor.start.pos = mtphor.center.pos;
+                if (mtphor.start != null)
+                    mtphor.start.pos = mtphor.center.pos;
 
                 mtphor.Compute();
             }

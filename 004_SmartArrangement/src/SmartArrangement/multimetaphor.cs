@@ -176,7 +176,7 @@ namespace SmartArrangement
                     // Breath first search;
                     Queue<RNode> queue = new Queue<RNode>();
                     // Only the first fixed node seeds this search, because of the break after the
-                    // loop. Each dequeue follows just one unvisited non-free neighbour, so the
+                    // loop. Each dequeue follows just one unvisited neighbour, so the
                     // result is a single path rather than a full search.
                     queue.Enqueue(node);
                     node.visited = true;
@@ -186,7 +186,7 @@ namespace SmartArrangement
                         RNode n = queue.Dequeue();
                         foreach (RNode adjn in n.adjnodes)
                         {
-                            if (!adjn.visited && adjn.type != 0)
+                            if (!adjn.visited)
                             {
                                 queue.Enqueue(adjn);
                                 adjn.visited = true;
@@ -285,7 +285,7 @@ namespace SmartArrangement
                         // Tries both directions around the outer ring from the end node back to
                         // the start node. A direction counts only if it passes no other fixed
                         // node.
-                        for (int i = 0; i < 2; i++)
+                        for (int i = 0; i < 2 && pos1 >= 0 && pos2 >= 0; i++)
                         {
                             int step = i == 0 ? 1 : -1;
 

@@ -114,7 +114,7 @@ namespace ShapeGraph
 
             var deupNodes = sg.edgeNodes.Distinct();
            
-            IEnumerable<int> l5 = l4.Intersect(l3);
+            IEnumerable<int> l5 = l3;
             bool isBreak = false;
 
             foreach (var mn in deupNodes)
@@ -500,6 +500,8 @@ namespace ShapeGraph
                         if ((IsEqualSets(useless_edges1, useless_edges2) && IsEqualSets(useful_edges1, useful_edges2))
                             || (IsEqualSets(useless_edges1, useful_edges2) && IsEqualSets(useful_edges1, useless_edges2)))
                             res = true;
+                        else
+                            res = false;
                         break;
                     }
                 case 3:
@@ -552,6 +554,8 @@ namespace ShapeGraph
                         if ((IsEqualSets(nodesets1[0], nodesets2[0]) && IsEqualSets(nodesets1[2], nodesets2[2]))
                             || (IsEqualSets(nodesets1[0], nodesets2[2]) && IsEqualSets(nodesets1[2], nodesets2[0])))
                             res = true;
+                        else
+                            res = false;
 
                         break;
                     }
@@ -647,7 +651,7 @@ namespace ShapeGraph
             while (finish)
             {
                 finish = false;
-                for (int i = 0; i < eorder.Count; i++)
+                for (int i = 0; i < eorder.Count - 1; i++)
                 {
                     if ((eorder[i] + 1) % 4 != eorder[i + 1])
                     {
@@ -1448,6 +1452,7 @@ namespace ShapeGraph
                     int cycleid = cycles[0];
                     foreach (ModelGraphEdge adjedge in mg.faceCycles[cycleid].edges)
                     {
+                        if (adjedge.visitedEdgeInSearch) continue;
                         adjedge.visitedEdgeInSearch = true;
                         visitedEdgesInCurrentCycle.Add(adjedge.edgeIdx);
                     }
@@ -2072,7 +2077,7 @@ namespace ShapeGraph
                     {
                         // cross matching
                         bool equalcut_a_cross = this.IsEqualCutPair(aEquCutPairs[i], bEquCutPairs[j]);
-                        bool equalcut_b_cross = this.IsEqualCutPair(aEquCutPairs[i], bEquCutPairs[j]);
+                        bool equalcut_b_cross = this.IsEqualCutPair(bEquCutPairs[i], aEquCutPairs[j]);
                         if (equalcut_a_cross && equalcut_b_cross)
                         {
                             aEquCutPairs.RemoveAt(j);
@@ -2782,7 +2787,7 @@ namespace ShapeGraph
                     if (IsEqualEdge(aedge, bedge))
                     {
                         commoncycles_a = b_edge.cycleIndices.Intersect(bedge.cycleIndices).ToList(); // indices of the faces that both edge and aedge bound.
-                        if (commoncycles_a.Count() > 1) return;   // volatile the prinicple of small face cycle.
+                        if (commoncycles_a.Count() > 1) continue;   // volatile the prinicple of small face cycle.
 
                         List<int> changeEdges2 = new List<int>();
 
@@ -3496,7 +3501,7 @@ namespace ShapeGraph
                 res = true;
                 // The comparison starts at a's position 0 against b's offset, not at the a
                 // position that produced the first hit.
-                for (int i = 1; i < nedges; i++)
+                for (int i = 0; i < nedges; i++)
                 {
                     if ((a_sg.connNodes[i % nedges].nodeType
                         != b_sg.connNodes[(posFor1stFoundInB + i) % nedges].nodeType) ||

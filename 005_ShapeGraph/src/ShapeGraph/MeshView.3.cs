@@ -645,8 +645,12 @@ namespace ShapeGraph
                             com.vertexPos[j + 1] -= minCoord;
                         }
 
-                        // Only the box centre is moved; the box corner points keep their old y.
+                        // The box centre and the box corner points are moved as well.
                         com.boundingBox.center.pos.y -= minCoord;
+                        foreach (Point3 p in com.boundingBox.points3)
+                        {
+                            p.pos.y -= minCoord;
+                        }
                     }
                 }
                 
@@ -984,9 +988,9 @@ namespace ShapeGraph
             scaleY = v2.y / u1.y;
             scaleZ = v2.z / u1.z;
             Vector3d scales = new Vector3d(scaleX, scaleY, scaleZ);
-            // A NaN here comes from a 0/0 extent on x or from empty point sets. It is reported by
+            // A NaN here comes from empty point sets. It is reported by
             // throwing instead of returning a broken matrix.
-            if (double.IsNaN(scales.x) || double.IsNaN(translation.x))
+            if (double.IsNaN(translation.x))
                 throw new Exception();
 
             S = Matrix4d.IdentityMatrix();

@@ -521,6 +521,8 @@ namespace ShapeGraph
                     arcsNumInBetween++;
 
             }
+            if (planeNumBefore > 0 && arcsNumInBetween > planeNumBefore * 4)
+                return -1;
             return verified;
         }
 
@@ -672,25 +674,27 @@ namespace ShapeGraph
                 if (edge.faceIndex[1] == 0) edge.faceIndex[1] = 4;
                 if (srcSG.flip)
                 {
-                    // When the subgraph is flipped, faces 2 and 4 swap (4-2 = 2 stays 2, 4-4 = 0
-                    // becomes 4), while faces 1 and 3 are kept.
+                    // When the subgraph is flipped, faces 2 and 4 swap (6-2 = 4, 6-4 = 2),
+                    // while faces 1 and 3 are kept.
                     if (edge.faceIndex[0] == 2 || edge.faceIndex[0] == 4)
                     {
-                        edge.faceIndex[0] = 4 - edge.faceIndex[0];
+                        edge.faceIndex[0] = 6 - edge.faceIndex[0];
                         if (edge.faceIndex[0] == 0) edge.faceIndex[0] = 4;
                     }
                     if (edge.faceIndex[1] == 2 || edge.faceIndex[1] == 4)
                     {
-                        edge.faceIndex[1] = 4 - edge.faceIndex[1];
+                        edge.faceIndex[1] = 6 - edge.faceIndex[1];
                         if (edge.faceIndex[1] == 0) edge.faceIndex[1] = 4;
                     }
 
                 }
             }
-            // The translation is computed from the original source edge node, not the rotated
-            // clone. It moves the clones so that the first edge node's bounding-box center lands
-            // on the target's.
-            Vector3d translation = tarSG.edgeNodes[0].meshComponent.boundingBox.center.pos - srcSG.edgeNodes[0].meshComponent.boundingBox.center.pos;
+            // The translation is computed from the rotated clone of the first source edge node
+            // when that node is in the node set. It moves the clones so that the first edge
+            // node's bounding-box center lands on the target's.
+            int srcEdgeIdx = srcSG.nodeSets.IndexOf(srcSG.edgeNodes[0]);
+            Vector3d srcCenter = srcEdgeIdx >= 0 ? editNodes[srcEdgeIdx].meshComponent.boundingBox.center.pos : srcSG.edgeNodes[0].meshComponent.boundingBox.center.pos;
+            Vector3d translation = tarSG.edgeNodes[0].meshComponent.boundingBox.center.pos - srcCenter;
             T = Matrix4d.TranslationMatrix(translation);
 
             foreach (ModelGraphNode editNode in editNodes)

@@ -599,7 +599,7 @@ namespace ShapeGraph
             foreach (ModelGraphNode mg in modelGraph.graphNodes)
             {
                 Point3 center = mg.meshComponent.boundingBox.center;
-                Color c = colorMall[mg.nodeType];
+                Color c = colorMall[mg.nodeType < 0 ? 0 : mg.nodeType];
                 Gl.glColor3ub(c.R, c.G, c.B);
                 {
 
@@ -1116,11 +1116,11 @@ namespace ShapeGraph
                    if (OutputFlag)
                    {
                        // At an output part the ball first drops straight down until its center
-                       // height is within minErr of zero, then rolls a shorter distance.
+                       // height is below minErr, then rolls a shorter distance.
                        t = (int)(frameRate * 0.35);
                        while (true)
                        {
-                           if (Math.Abs(ballCenter.y) < minErr) break;
+                           if (ballCenter.y < minErr) break;
 
                            trackball.Transform(step2);
 

@@ -869,9 +869,9 @@ namespace ShapeGraph
             int numEdges = this.graphEdges.Count;
             bool[] virtualTable = new bool[numEdges * 2];
 
-            // Starts only at even positions of graphEdges, while virtualTable is indexed by
+            // Starts at every position of graphEdges, while virtualTable is indexed by
             // edgeIdx*2 (+1 for the reverse direction).
-            for (int i = 0; i < numEdges; i=i+2)
+            for (int i = 0; i < numEdges; i++)
             {
                 // expand edges:   (*) -> (0) -> (1) -> (2)
                 ModelGraphEdge currentEdge = this.graphEdges[i];
@@ -1198,9 +1198,8 @@ namespace ShapeGraph
                             }
                         }
                     }
-                    // preBegin += end skips the range from preBegin up to end, but end is already
-                    // an absolute index, so preBegin overshoots after the first level.
-                    level++; preBegin += end;
+                    // The next level starts where this level's range ended.
+                    level++; preBegin = end;
                 }
                 // Drops the numDum direct neighbours copied in at the start. Edges added later are
                 // farther away.
@@ -1253,9 +1252,10 @@ namespace ShapeGraph
                 while (true)
                 {
                     // From each leaf node, walk along the chain until a node with more than two
-                    // neighbours is reached through an edge that lies on no cycle. This loops
-                    // forever if such a node never comes.
-                    if (next.adjNodes.Count > 2 && ei.cycleIndices != null && ei.cycleIndices.Count == 0) break;
+                    // neighbours is reached through an edge that lies on no cycle, or the chain
+                    // ends at another single-edge node.
+                    if (next.adjNodes.Count > 2 && (ei.cycleIndices == null || ei.cycleIndices.Count == 0)) break;
+                    if (next.edges.Count < 2) break;
                     ei = (next.edges[0] == ei) ? next.edges[1] : next.edges[0];
                     cur = next;
                     next = (ei.conntectingNodes[0] == next) ? ei.conntectingNodes[1] : ei.conntectingNodes[0];
@@ -1299,7 +1299,7 @@ namespace ShapeGraph
             foreach (ModelGraphNode node in this.graphNodes)
             {
                 double y = node.meshComponent.boundingBox.center.pos.y;
-                if (Math.Abs(y - min) < thresh_z)
+                if (Math.Abs(y - min) <= thresh_z)
                 {
                     List<ModelGraphNode> first = new List<ModelGraphNode>();
                     first.Add(node); levelNodes.Add(first);
@@ -1349,11 +1349,12 @@ namespace ShapeGraph
             }
             bool finished = true;
             // Nodes without a level take the highest level among their neighbours. The loop
-            // repeats until none remain, so a part with no leveled part anywhere in its connected
-            // part keeps looping forever.
+            // repeats until none remain or a pass assigns no level; parts with no leveled part
+            // anywhere in their connected part keep level -1.
             while (true)
             {
                  finished = true;
+                bool changed = false;
                 foreach (ModelGraphNode node in this.graphNodes)
                 {
                     ModelGraphNode node0 = node;
@@ -1369,8 +1370,9 @@ namespace ShapeGraph
                     node0.level = maxLevel;
                     this.maxLevel = this.maxLevel > node0.level ? this.maxLevel : node0.level;
                     if (maxLevel == -1) finished = false;
+                    else changed = true;
                 }
-                if (finished) break;
+                if (finished || !changed) break;
             }
             foreach (ModelGraphEdge e in this.graphEdges)
             {
@@ -1429,7 +1431,7 @@ namespace ShapeGraph
                 Vector3d local_v3 = new Vector3d(local);
                 double minRingAngle = 0.0;
                 double oldAngle = 2 * Math.PI;
-                double newAngle = 0.0;
+                double newAngle = -1.0;
                 int rightEdge = -1, leftEdge = -1;
                 double minTolera = 0.01;
                 // Chooses the next point around the centre: the closest one on one side by z-sign
@@ -1460,7 +1462,7 @@ namespace ShapeGraph
                         leftEdge = i;
                     }
                 }
-                // When neither candidate is found, nothing is added and the loop does not end.
+                // Every unvisited point is a candidate on one side, so one is added each pass.
                 if (rightEdge != -1) { indexEdges.Add(rightEdge); visited[rightEdge] = true; }
                 else if (leftEdge != -1) { indexEdges.Add(leftEdge); visited[leftEdge] = true; }
                 if (indexEdges.Count == numEdges)

@@ -233,16 +233,16 @@ namespace ShapeGraph
         // splits them.
         line.Replace(" ", "");
 
-        string[] splits = line.Split(spliter);
-        // Components are expected in the form "name [r, g, b]"; an opening bracket leaves an empty
-        // entry at index 1, so the colour starts at index 2.
+        string[] splits = line.Split(spliter, StringSplitOptions.RemoveEmptyEntries);
+        // Components are expected in the form "name [r, g, b]"; empty entries are dropped, so the
+        // colour starts at index 1.
         if (splits.Length == 1) {
           continue;
         }
         materialNames.Add(splits[0]);
-        double red = double.Parse(splits[2]);
-        double green = double.Parse(splits[3]);
-        double blue = double.Parse(splits[4]);
+        double red = double.Parse(splits[1]);
+        double green = double.Parse(splits[2]);
+        double blue = double.Parse(splits[3]);
         // Each channel must be in 0..1; a value above 1 gives more than 255, and Color.FromArgb
         // throws.
         int ured = (int)(red * 255.0);

@@ -204,9 +204,9 @@ namespace ShapeGraph
 			foreach (ModelGraphNode node in sg.nodeSets) 
 				nodeSets.Add (node);
 
-			// Counts are not copied from sg and start at zero, so IsRoughlyMatched on this copy
-			// compares against zero counts.
+			// Counts are copied from sg so IsRoughlyMatched on this copy compares the same counts.
 			numConnNodeTypes = new int[MaxNumberNodeType.MAXNODETYPE];
+			if (sg.numConnNodeTypes != null) Array.Copy(sg.numConnNodeTypes, numConnNodeTypes, Math.Min(sg.numConnNodeTypes.Length, numConnNodeTypes.Length));
 			
 			outgoingEdges = new List<ModelGraphEdge>(sg.outgoingEdges);
 
@@ -297,18 +297,17 @@ namespace ShapeGraph
 			shiftedEdges.Add(curEdge);
 
 			// shiftedEdges grows inside this loop, so it ends only when no edge in the list has an
-			// adjacent edge in outgoingEdges.
+			// adjacent edge in outgoingEdges that is not already in the list.
 			for (int i = 0; i < shiftedEdges.Count; ++i)
 			{
 				ModelGraphEdge edge = shiftedEdges [i];
 				foreach (ModelGraphEdge eg in edge.adjEdges)
 				{
-					if (outgoingEdges.Contains(eg))
+					if (outgoingEdges.Contains(eg) && !shiftedEdges.Contains(eg))
 					{
-						// The edge appended here is always curEdge, the first outgoing edge, not
-						// the adjacent edge eg, so each pass appends the same edge again;
+						// Each pass appends at most one adjacent edge not yet in the list;
 						// outgoingEdges and the field order are never changed by this method.
-						shiftedEdges.Add(curEdge);
+						shiftedEdges.Add(eg);
 						break;
 					}
 				}
@@ -323,9 +322,8 @@ namespace ShapeGraph
 			IEnumerable<ModelGraphNode> distinctEdgeNodes = edgeNodes.Distinct ();
 
 			int n = distinctEdgeNodes.Count ();
-			// With a single distinct edge node there is nothing to order; with zero nodes the code
-			// continues and indexes an empty list.
-			if (n == 1) return;
+			// With zero or one distinct edge node there is nothing to order.
+			if (n <= 1) return;
 			
 			double[,] data = new double[n, 3];
 			Vector3d[] eigenDir = new Vector3d[2];
@@ -510,9 +508,9 @@ namespace ShapeGraph
 	            {
 	               List<int> nodeOrder = new List<int>(); 
 	               // Rotates the match start i to position 0, e.g. with egNodeNum 4 and i 1 the
-	               // order is 3, 0, 1, 2, so ReOrder puts the node at index 3 of other's distinct
+	               // order is 1, 2, 3, 0, so ReOrder puts the node at index 1 of other's distinct
 	               // list first.
-	               for (int j = 0; j < egNodeNum; ++j) nodeOrder.Add((j - i + egNodeNum) % egNodeNum);
+	               for (int j = 0; j < egNodeNum; ++j) nodeOrder.Add((j + i) % egNodeNum);
 	               other.ReOrder(nodeOrder, distinctEdgeNodes2);
 	               match = true;
 	               break;

@@ -1577,10 +1577,10 @@ namespace ShapeGraph
                 ModelGraphNode currNode = edge.conntectingNodes[0];
                 ModelGraphNode nextNode = edge.conntectingNodes[1];
 
-                // A null endpoint is only noticed here. The vertex calls below still dereference
-                // it.
+                // An edge with a null endpoint is skipped, so the vertex calls below never
+                // dereference it.
                 if (currNode == null || nextNode == null)
-                    cc = Color.Black;
+                    continue;
 
                 if (edge.isDummyEdge)
                 {

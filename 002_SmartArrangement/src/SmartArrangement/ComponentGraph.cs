@@ -820,13 +820,14 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// The dictionaries are kept, so they must be set to null separately before the
-        /// arrangements are rebuilt.
+        /// The dictionaries are cleared too, so the arrangements are rebuilt from scratch.
         /// </summary>
         public void ClearAllPASPA()
         {
             allSPAs = null;
             allPAs = null;
+            parrDict = null;
+            spaDict = null;
         }
     }
 }

@@ -108,9 +108,9 @@ namespace SmartArrangement
             foreach (MeshComponent component in selectedMeshComponents)
             {
                 PolyProxy p = component.proxy;
-                // A proxy already of the requested type is kept; the others are refitted from the
-                // stored frame and half-extents.
-                if (p.type == type) continue;
+                // A proxy already of the requested type is kept, and so is a missing one; the others
+                // are refitted from the stored frame and half-extents.
+                if (p == null || p.type == type) continue;
                 Vector3d pt = p.center.pos;
                 Vector3d scale = p.scale;
                 CoordinateFrame frame = p.frame;
@@ -499,7 +499,7 @@ namespace SmartArrangement
             {
                 Matrix4d trans = Matrix4d.ScalingMatrix(ratio, 1, 1);
                 component.mesh.TransformFromOld(trans);
-                component.proxy.TransFromOld(trans);
+                if (component.proxy != null) component.proxy.TransFromOld(trans);
                 component.boundingBox.TransFromOld(trans);
                 // As in the height change, components without contacts skip this loop.
                 if (component.contacts != null)

@@ -913,18 +913,22 @@ namespace SmartArrangement
                 T = Matrix4d.TranslationMatrix(glo_trans);
                 int n = srcpts.Count;
                 double xscale = 0, yscale = 0, zscale = 0;
-                // Per-axis scale is the average of target over source offsets from each centroid;
-                // a source offset of zero on an axis gives NaN or infinity, which is replaced by 1
-                // below.
+                double sxx = 0, syy = 0, szz = 0;
+                // Per-axis scale is the least-squares ratio of target to source offsets from each
+                // centroid; when every source offset on an axis is zero it is NaN, which is
+                // replaced by 1 below.
                 for (int i = 0; i < n; i++)
                 {
                     Vector3d s = srcpts[i] - srcc;
                     Vector3d t = tarpts[i] - tarc;
-                    xscale += t.x / s.x;
-                    yscale += t.y / s.y;
-                    zscale += t.z / s.z;
+                    xscale += t.x * s.x;
+                    yscale += t.y * s.y;
+                    zscale += t.z * s.z;
+                    sxx += s.x * s.x;
+                    syy += s.y * s.y;
+                    szz += s.z * s.z;
                 }
-                xscale /= n; yscale /= n; zscale /= n;
+                xscale /= sxx; yscale /= syy; zscale /= szz;
                 if (double.IsNaN(xscale) || double.IsInfinity(xscale))
                 {
                     xscale = 1;

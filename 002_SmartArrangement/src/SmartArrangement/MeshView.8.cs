@@ -666,7 +666,7 @@ namespace SmartArrangement
                         return double.MaxValue;
                     for (int jj = 0; jj < pNum; jj++)
                     {
-                        PA pr1 = p1.parrs[jj];
+                        PA pr1 = p1.parrs[iv[jj]];
                         PA pr2 = p2.parrs[jj];
                         if (!IsFunctionalCompatible(pr1.functionalities, pr2.functionalities))
                         {

@@ -491,13 +491,12 @@ namespace SmartArrangement
             foreach (Polygon ply in polygons)
             {
                 // Each face of the copy is pointed at the copied Point3 objects, looked up by
-                // index. Corners shared between faces stay shared, so moving a copied point moves
-                // every face that uses it. This needs each Point3.index to equal its position in
-                // points3.
+                // their place in points3. Corners shared between faces stay shared, so moving a
+                // copied point moves every face that uses it.
                 Polygon ppp = ply;
                 Polygon prim = polygons2[k];
                 for(int v=0;v<ppp.points3.Count;++v){
-                    int tindex = ppp.points3[v].index;
+                    int tindex = points3.IndexOf(ppp.points3[v]);
                     prim.points3[v] = pts3[tindex];
                 }
                 k++;
@@ -968,8 +967,7 @@ namespace SmartArrangement
             points3 = pts;
 
             int index = 0;
-            // Point3.index is set to the position in points3. Clone relies on this to rewire faces
-            // onto the copied points.
+            // Point3.index is set to the position in points3.
             foreach (Point3 p3 in points3) p3.index = index++;
 
             AddPolygon(bot);

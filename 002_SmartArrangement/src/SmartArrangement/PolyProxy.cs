@@ -1386,15 +1386,16 @@ namespace SmartArrangement
             {
                 tp.center.UpdateOldPos();
                 // After commit, each handle's start is reset to its new center, so the next drag
-                // measures from there.
-                tp.start.pos = tp.center.pos;
+                // measures from there; a released handle gets a new start there.
+                if (tp.start == null) tp.start = new Point3(tp.center.pos); else tp.start.pos = tp.center.pos;
                 tp.Update();
             }
             foreach (RotationMetaphor rp in rotatmetaphors)
             {
                 rp.center.UpdateOldPos();
-                // start must already exist here, because this assigns into its position.
-                rp.start.pos = rp.center.pos;
+                // A rotation handle that was never dragged has no start.
+                if (rp.start != null)
+                    rp.start.pos = rp.center.pos;
                 rp.Compute();
             }
 

@@ -108,8 +108,9 @@ namespace SmartArrangement
             //get out boundary indexes, and make curve
             List<RNode> boundarynodes=new List<RNode>();
             // Walks the boundary from the first type-1 node, taking only the first unvisited
-            // non-inner neighbour each step, so boundarynodes is ordered along the outline. Only
-            // the first type-1 node starts a walk.
+            // neighbour each step, so boundarynodes is ordered along the outline. Only the first
+            // type-1 node starts a walk.
+            foreach (var rn in nodes) rn.visited = false;
             foreach(var node in nodes){
                 var curnode = node;
                 if (curnode.type == 1) { //boundary node
@@ -121,7 +122,7 @@ namespace SmartArrangement
                         var n = que.Dequeue();
                         foreach (var adj in n.adjnodes) {
                             var adjnode = adj;
-                            if (!adjnode.visited && adjnode.type!=0) {
+                            if (!adjnode.visited) {
                                 que.Enqueue(adjnode);
                                 adjnode.visited = true;
                                 boundarynodes.Add(adjnode);
@@ -191,8 +192,8 @@ namespace SmartArrangement
                         List<List<RNode>> subloops = new List<List<RNode>>();
                         // Tries both directions around the boundary from end back to start; a
                         // direction is kept only if it passes no other type-1 node. IndexOf
-                        // returns -1 for a node off the boundary walk, which breaks this loop.
-                        for (int i = 0; i < 2; ++i) {
+                        // returns -1 for a node off the boundary walk, and then none is tried.
+                        for (int i = 0; i < 2 && start >= 0 && end >= 0; ++i) {
                             int add = i == 0 ? 1 : -1;
                             bool flagfind = false;
                             for (int j = (end + add + num) % num; j != start; j = (j + add + num) % num) {

@@ -1139,7 +1139,7 @@ namespace SmartArrangement
 
 			dlg.Filter = "Obj File (*.obj;)|*.obj;";
 			DialogResult dlgRes = dlg.ShowDialog(this);
-			if (dlgRes == DialogResult.OK)
+			if (dlgRes == DialogResult.OK && meshView.MeshRecord != null)
 			{
 				StreamWriter sw = new StreamWriter(dlg.FileName);
 				

@@ -427,9 +427,13 @@ namespace SmartArrangement
             int[] _faceIndex = new int[faceIndex.Length];
             faceIndex.CopyTo(_faceIndex, 0);
             MeshComponent mc = new MeshComponent(_vertexIndex, _vertexPos, _faceIndex);
-            // CreateMesh needs this component's mesh to be the original full mesh that the face
-            // indices refer to.
-            mc.CreateMesh(mesh);
+            // This component's mesh already uses local vertex indices, so its faces are copied
+            // onto the cloned vertex positions.
+            if (mesh != null) {
+                int[] _meshFaceIndex = new int[mesh.FaceIndex.Length];
+                mesh.FaceIndex.CopyTo(_meshFaceIndex, 0);
+                mc.mesh = new Mesh(_vertexPos, _meshFaceIndex);
+            }
             mc.FindBoundingBox();
             mc.componentIndex = componentIndex;
             mc.mainAxis = mainAxis;

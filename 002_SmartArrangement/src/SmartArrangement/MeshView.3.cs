@@ -649,7 +649,7 @@ namespace SmartArrangement
                     alglib.kdtreequeryresultsx(tree, ref tempR);
                     alglib.kdtreequeryresultstags(tree, ref tempTag);
 
-                    for (var j = 0; j < tempTag.Length; ++j)
+                    for (var j = 0; j < numNeighbor; ++j)
                     {
                         var neighborIndex = tempTag[j];
                         var neighborComponent = meshComponents[neighborIndex];

@@ -199,6 +199,8 @@ namespace SmartArrangement
                         comp.vertexPos[j + 1] -= miny;
                     }
                     comp.boundingBox.center.pos.y -= miny;
+                    foreach (Point3 p in comp.boundingBox.points3)
+                        p.pos.y -= miny;
                 }
             }
             if (componentGraph != null)

@@ -475,6 +475,7 @@ namespace SmartArrangement
             // The whole mesh is rotated about the midpoint of the two centroids so that the A-to-B
             // axis lines up with +x.
             Vector3d rot = prin1.Cross(refvec);
+            if (rot.Length() == 0.0) return;
             Vector3d rotaxis = rot.Normalize();
             Matrix4d rm = Matrix4d.RotationMatrix(rotaxis, rad);
 

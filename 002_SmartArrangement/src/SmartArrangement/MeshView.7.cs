@@ -664,11 +664,13 @@ namespace SmartArrangement
                     g.edges.Add(edge);
                 }
             }
-            // The cut edge joins the halves so the graph stays connected; the halves are not added
-            // to each other's adjnodes, only edges.
+            // The cut edge joins the halves so the graph stays connected, and each half is added
+            // to the other's adjnodes.
             ComponentGraphEdge cutEdge = new ComponentGraphEdge(newnode1, newnode2, false);
             newnode1.edges.Add(cutEdge);
             newnode2.edges.Add(cutEdge);
+            newnode1.AddAdjNode(newnode2);
+            newnode2.AddAdjNode(newnode1);
             g.edges.Add(cutEdge);
             g.nodes.Add(newnode1);
             g.nodes.Add(newnode2);

@@ -747,10 +747,10 @@ namespace SmartArrangement
         /// <returns></returns>
         public Vector3d GetLongestDirection()
         {
-            // When extents tie, z wins. For example, scale (2,2,1) gives (0,0,1).
+            // When extents tie, the later axis wins. For example, scale (2,2,1) gives (0,1,0).
             if (this.scale[0] > this.scale[1] && this.scale[0] > this.scale[2])
                 return new Vector3d(1, 0, 0);
-            else if (this.scale[1] > this.scale[2] && this.scale[1] > this.scale[0])
+            else if (this.scale[1] > this.scale[2] && this.scale[1] >= this.scale[0])
                 return new Vector3d(0, 1, 0);
             else return new Vector3d(0, 0, 1);
         }

@@ -856,13 +856,14 @@ namespace SmartArrangement
 
                 int vertexCount = m.vertexPos.Length / 3;
                 MyGeometry.Vector3d center = m.boundingBox.center.pos;
-                // Vertices are shifted in place so the component's bounding-box centre sits at the
-                // origin.
+                // A copy of the vertices is shifted so the component's bounding-box centre sits at
+                // the origin; the loaded component keeps its position.
+                double[] savedPos = (double[])m.vertexPos.Clone();
                 for (int i = 0, j = 0; i < vertexCount; i++, j += 3)
                 {
-                    m.vertexPos[j] -= center.x;
-                    m.vertexPos[j + 1] -= center.y;
-                    m.vertexPos[j + 2] -= center.z;
+                    savedPos[j] -= center.x;
+                    savedPos[j + 1] -= center.y;
+                    savedPos[j + 2] -= center.z;
                 }
 
                 //write vertices
@@ -872,9 +873,9 @@ namespace SmartArrangement
                 {
                     sw.Write("v ");
 
-                    sw.Write(m.vertexPos[j].ToString() + " ");
-                    sw.Write(m.vertexPos[j+1].ToString() + " ");
-                    sw.Write(m.vertexPos[j+2].ToString());
+                    sw.Write(savedPos[j].ToString() + " ");
+                    sw.Write(savedPos[j+1].ToString() + " ");
+                    sw.Write(savedPos[j+2].ToString());
                     sw.WriteLine();
                 }
 

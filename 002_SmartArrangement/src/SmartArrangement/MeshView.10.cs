@@ -892,7 +892,7 @@ namespace SmartArrangement
 
         /// <summary>
         /// Writes each component as OBJ, with vertices shifted to its bounding-box centre. The
-        /// shift happens in place on mc.vertexPos, so the stored positions stay centred afterwards.
+        /// shift is made on a copy of mc.vertexPos, so the loaded component keeps its position.
         /// </summary>
         public void SaveComponents_old()
         {
@@ -943,11 +943,12 @@ namespace SmartArrangement
                 //move mesh to mesh components center
                 int vectexnum = mc.vertexPos.Length / 3;
                 Vector3d ccc = mc.boundingBox.center.pos;
+                double[] savedPos = (double[])mc.vertexPos.Clone();
                 for (int i = 0, j = 0; i < vectexnum; i++, j += 3)
                 {
-                    mc.vertexPos[j] -= ccc.x;
-                    mc.vertexPos[j + 1] -= ccc.y;
-                    mc.vertexPos[j + 2] -= ccc.z;
+                    savedPos[j] -= ccc.x;
+                    savedPos[j + 1] -= ccc.y;
+                    savedPos[j + 2] -= ccc.z;
                 }
 
                 int facenum = mc.faceIndex.Length;
@@ -955,9 +956,9 @@ namespace SmartArrangement
                 for (int i = 0, j = 0; i < vectexnum; i++, j += 3)
                 {
                     sw.Write("v ");
-                    sw.Write(mc.vertexPos[j].ToString() + " ");
-                    sw.Write(mc.vertexPos[j + 1].ToString() + " ");
-                    sw.Write(mc.vertexPos[j + 2].ToString());
+                    sw.Write(savedPos[j].ToString() + " ");
+                    sw.Write(savedPos[j + 1].ToString() + " ");
+                    sw.Write(savedPos[j + 2].ToString());
                     sw.WriteLine();
                 }
 

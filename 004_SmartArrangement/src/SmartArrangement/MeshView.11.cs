@@ -428,23 +428,23 @@ namespace SmartArrangement
                 }
                 int N = component.vertexPos.Length / 3;
                 MyGeometry.Vector3d center = component.boundingBox.center.pos;
+                double[] savedPos = (double[])component.vertexPos.Clone();
                 for (int i1 = 0, i3 = 0; i1 < N; i1++)
                 {
-                    // Vertices are moved in place so that the component's bounding-box center
-                    // becomes the origin. This changes the component's stored positions, not just
-                    // the file.
-                    component.vertexPos[i3] = component.vertexPos[i3] - center.x;
-                    component.vertexPos[i3 + 1] = component.vertexPos[i3 + 1] - center.y;
-                    component.vertexPos[i3 + 2] = component.vertexPos[i3 + 2] - center.z;
+                    // A copy of the vertices is moved so that the component's bounding-box center
+                    // becomes the origin in the file; the component keeps its stored positions.
+                    savedPos[i3] = savedPos[i3] - center.x;
+                    savedPos[i3 + 1] = savedPos[i3 + 1] - center.y;
+                    savedPos[i3 + 2] = savedPos[i3 + 2] - center.z;
                     i3 += 3;
                 }
                 int N2 = component.faceIndex.Length;
                 for (int i1 = 0, i3 = 0; i1 < N; i1++)
                 {
                     sw.Write("v ");
-                    sw.Write(component.vertexPos[i3].ToString() + " ");
-                    sw.Write(component.vertexPos[i3 + 1].ToString() + " ");
-                    sw.Write(component.vertexPos[i3 + 2].ToString());
+                    sw.Write(savedPos[i3].ToString() + " ");
+                    sw.Write(savedPos[i3 + 1].ToString() + " ");
+                    sw.Write(savedPos[i3 + 2].ToString());
                     sw.WriteLine();
                     i3 += 3;
                 }

@@ -644,9 +644,7 @@ namespace SmartArrangement
                     foreach (var node in pa2.nodes)
                     {
                         var ratio = nodevol[kk++];
-                        // When pa1 is the single node, the full val is added once for each node of
-                        // pa2 under that node's color.
-                        colorlikelyhood[pa1.nodes[0].index, node.colorIndex] += val;
+                        colorlikelyhood[pa1.nodes[0].index, node.colorIndex] += val * ratio;
                     }
                 }
                 else

@@ -129,15 +129,14 @@ namespace SmartArrangement
 
         /// <summary>
         /// Removes graphs from currGraphs2Process for good. The Random is re-created on each call.
-        /// numgraphs must not exceed the current count: once the list is empty, the modulo by zero
-        /// throws DivideByZeroException.
+        /// The loop stops early when the list runs empty.
         /// </summary>
         public void RandomRemoveGraphs(int numgraphs)
         {
             int cnt = currGraphs2Process.Count;
             Random rd = new Random();
             int iter = 0;
-            while (iter++ < numgraphs)
+            while (iter++ < numgraphs && currGraphs2Process.Count > 0)
             {
                 int index = rd.Next() % currGraphs2Process.Count;
                 currGraphs2Process.RemoveAt(index);

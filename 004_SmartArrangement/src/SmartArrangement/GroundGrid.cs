@@ -32,6 +32,8 @@ namespace SmartArrangement
                           };
             this.rows = rows;
             this.cols = cols;
+            this.width = w;
+            this.height = h;
 
             // Corners must be added before Compute so the polygon's derived data comes from them.
             points3.AddRange(pp);

@@ -27,10 +27,10 @@ namespace SmartArrangement
             Vector3d b = new Vector3d(mesh.VertexPos, mesh.FaceIndex[(countVert + 1)] * 3);
             Vector3d c = new Vector3d(mesh.VertexPos, mesh.FaceIndex[(countVert + 2)] * 3);
 
-            // The three weights t0*t1, 1-t1 and (1-t0)*t1 always sum to 1. They are non-negative
-            // for t0 and t1 in [0,1], so the point lies inside triangle abc. For example, t0 = t1
-            // = 1 gives a, and t1 = 0 gives b.
-            return t0 * t1 * a + (1 - t1) * b + (1 - t0) * t1 * c;
+            // The three weights t0, t1 and 1-t0-t1 always sum to 1. They are non-negative for
+            // t0+t1 <= 1, so the point lies inside triangle abc. For example, t0 = 1 gives a, and
+            // t1 = 1 gives b.
+            return t0 * a + t1 * b + (1 - t0 - t1) * c;
         }
 
         private double RNRandomScalar() {

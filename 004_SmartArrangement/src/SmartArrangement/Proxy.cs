@@ -1068,7 +1068,7 @@ namespace SmartArrangement
         {
             Vector3d nor = (o - p.o).Normalize();
             Vector3d ref_z = HelperFunction.ReflectionVector(p.z, nor);
-            if (p.handleCurve == null) this.handleCurve = null;
+            if (p.handleCurve == null) { this.handleCurve = null; ClearHandlePoints(); }
             else if (ref_z.Dot(z) < 0)
                 this.handleCurve = this.featuredCurves[1 - p.handleCurve.inProxyIndex];
             else this.handleCurve = this.featuredCurves[p.handleCurve.inProxyIndex];

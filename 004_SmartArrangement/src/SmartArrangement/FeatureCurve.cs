@@ -544,6 +544,8 @@ namespace SmartArrangement
                 #endregion
                 for (int i = start; i < end; i++)
                 {
+                    S = Matrix4d.ScalingMatrix(xLengthChanges[f], 1, zScale);
+                    T1 = newF.Inverse() * S * newF;
                     int oppIndex2 = GetOppositePointIndex(i);
                     Vector3d d21 = (new Vector3d(vert, keyPoints[oppIndex2].index * 3) - new Vector3d(vert, keyPoints[i].index * 3));
                     double oppDist2 = d21.Length();
@@ -554,9 +556,6 @@ namespace SmartArrangement
                     if (Math.Abs(1 - yLengthChange) > epsilon)
                     {
                         diff = true;
-                        // S and T1 carry over from one point to the next within a segment, so a
-                        // point whose ratio is within epsilon keeps the previous point's y or z
-                        // scale.
                         S[1, 1] = yLengthChange;
                     }
                     if (Math.Abs(1 - yLengthChanged) > epsilon)

@@ -601,7 +601,7 @@ namespace SmartArrangement
 		/// </summary>
 		public void FindMeanArrangement()
 		{
-			if (this.finalConsistentArrangements == null) return;
+			if (this.finalConsistentArrangements == null || this.numFinalColors < 0) return;
 			
 			int k = this.numFinalColors;
 			Vector3d[] qs = new Vector3d[k];

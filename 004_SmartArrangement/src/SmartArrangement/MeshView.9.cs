@@ -673,7 +673,7 @@ namespace SmartArrangement
         /// </summary>
         public void FindMeanArrangement()
         {
-            if (finalConsistentArrangements == null) return;
+            if (finalConsistentArrangements == null || numFinalColors < 0) return;
 
             // This needs numFinalColors to be greater than every node colorIndex used, or the
             // indexing throws.

@@ -523,13 +523,15 @@ namespace SmartArrangement
                 return null;
             }
             int index = -1;
-            // The last index, and the interior-cap indices just before the last two, belong to the
-            // top curve. The second-to-last index and ring 0 belong to the bottom curve.
-            if (vertexId == count - 1 || vertexId > (count - 2 - numsec) && vertexId < count - 2)
+            // The top ring and the top cap inner vertices belong to the top curve; ring 0 and the
+            // bottom cap inner vertices belong to the bottom curve.
+            int capStart = numsec * (numrow + 1);
+            int capVerts = (level - 1) * (level - 1);
+            if (vertexId >= numrow * numsec && vertexId < capStart || vertexId >= capStart + capVerts)
             {
                 index = 1;
             }
-            else if (vertexId == count - 2 || vertexId < numsec)
+            else if (vertexId < numsec || vertexId >= capStart)
             {
                 index = 0;
             }

@@ -2758,6 +2758,7 @@ namespace ShapeGraph
                     int cycleid = commoncycles_a[0];
                     foreach (ModelGraphEdge adjedge in a_mg.faceCycles[cycleid].edges)
                     {
+                        if (adjedge.visitedEdgeInSearch) continue;
                         adjedge.visitedEdgeInSearch = true;
                         changeEdges.Add(adjedge.edgeIdx);
                     }
@@ -2796,6 +2797,7 @@ namespace ShapeGraph
                             int cycleid = commoncycles_a[0];
                             foreach (ModelGraphEdge adjedge in b_mg.faceCycles[cycleid].edges)
                             {
+                                if (adjedge.visitedEdgeInSearch) continue;
                                 adjedge.visitedEdgeInSearch = true;
                                 changeEdges2.Add(adjedge.edgeIdx);
                             }

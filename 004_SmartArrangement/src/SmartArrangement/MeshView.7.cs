@@ -872,8 +872,8 @@ namespace SmartArrangement
                 mesh.VertexPos[v + 1] -= minz;
             }
 
-            // Components and graph nodes are shifted by the same offset, so they stay aligned with
-            // the mesh. Only the centre of each component's bounding box is moved.
+            // Components, their bounding boxes and graph nodes are shifted by the same offset, so
+            // they stay aligned with the mesh.
             if (meshComponents != null)
             {
                 foreach (var mc in meshComponents)
@@ -883,6 +883,8 @@ namespace SmartArrangement
                         mc.vertexPos[v + 1] -= minz;
                     }
                     mc.boundingBox.center.pos.y -= minz;
+                    foreach (Point3 p in mc.boundingBox.points3)
+                        p.pos.y -= minz;
                 }
             }
             if (componentGraph != null)

@@ -1304,9 +1304,11 @@ namespace ShapeGraph
                 {
                     for (int i = 0, j = 0; i < mc.vertexCount; ++i, j += 3)
                         mc.vertexPos[j + 1] -= minY;
-                    // The components and their bounding-box centers are shifted by the same amount
-                    // so they stay aligned with the mesh.
+                    // The components and their bounding-box centers and corners are shifted by the
+                    // same amount so they stay aligned with the mesh.
                     mc.boundingBox.center.pos.y -= minY;
+                    foreach (Point3 p in mc.boundingBox.points3)
+                        p.pos.y -= minY;
                 }
             }
             

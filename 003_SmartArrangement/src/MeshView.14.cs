@@ -690,8 +690,8 @@ namespace SmartArrangement
             foreach (ModelGraphNode mgn in modelGraph.graphNodes)
             {
                 Point3 nodePos = mgn.meshComponent.boundingBox.center;
-                // Node colour is chosen by node type, so colorMall must cover every type value.
-                Color c = colorMall[mgn.nodeType];
+                // Node colour is chosen by node type; a node without a type takes colour 0.
+                Color c = colorMall[mgn.nodeType < 0 ? 0 : mgn.nodeType];
 
                 Gl.glColor3ub(c.R, c.G, c.B);
 

@@ -1506,7 +1506,7 @@ namespace ShapeGraph
             foreach (ModelGraphNode node in modelGraph.graphNodes)
             {
                 Point3 p = node.meshComponent.boundingBox.center;
-                Color c = colorMall[node.nodeType];
+                Color c = colorMall[node.nodeType < 0 ? 0 : node.nodeType];
                 Gl.glColor3ub(c.R, c.G, c.B);
                 Gl.glPushMatrix();
                 Gl.glTranslated(p.pos.x, p.pos.y, p.pos.z);

@@ -228,13 +228,13 @@ namespace ShapeGraph
         void jacobi(double[] x, double[] funcs, double[,] jac, object obj)
         {
             int count = 0;
-            // The identity block covers every parameter with weight 1, including the scale and
-            // height terms. function weights those terms with scaleWeight and heightWeight
-            // instead, so function and jac disagree whenever these weights differ from 1.
+            // The diagonal block takes the same weights as function: 1 for the centre, scaleWeight
+            // for the extents and heightWeight for the middle extent.
             for (count = 0; count < initialx.Length; count++)
             {
-                funcs[count] = x[count] - initialx[count];
-                jac[count, count] = 1;
+                double w = (count % 6 == 4) ? heightWeight : (count % 6 >= 3 ? scaleWeight : 1);
+                funcs[count] = w * (x[count] - initialx[count]);
+                jac[count, count] = w;
             }
             for (int i = 0; i < constNodes.Count; i++)
             {

@@ -768,11 +768,11 @@ namespace SmartArrangement
                 {
                     // Every point within radius r0 is returned, including points of the same part;
                     // these are skipped by the mc2 != mc1 test below.
-                    alglib.kdtreequeryrnn(kdt, p1.ToArray(), r0, true);
+                    int nfound = alglib.kdtreequeryrnn(kdt, p1.ToArray(), r0, true);
                     alglib.kdtreequeryresultsx(kdt, ref resultX);
                     alglib.kdtreequeryresultstags(kdt, ref resultT);
 
-                    for (int i = 0; i < resultT.Length; i++)
+                    for (int i = 0; i < nfound; i++)
                     {
                         int resultindex = resultT[i];
                         MeshComponent mc2 = meshComponents[resultindex];

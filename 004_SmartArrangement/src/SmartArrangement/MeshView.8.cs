@@ -232,6 +232,8 @@ namespace SmartArrangement
             var edgeSB = new ComponentGraphEdge(nodeSmall, nodeBig, false);
             nodeSmall.edges.Add(edgeSB);
             nodeBig.edges.Add(edgeSB);
+            nodeSmall.AddAdjNode(nodeBig);
+            nodeBig.AddAdjNode(nodeSmall);
             g.edges.Add(edgeSB);
             g.nodes.Add(nodeSmall);
             g.nodes.Add(nodeBig);

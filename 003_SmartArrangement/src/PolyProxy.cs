@@ -146,8 +146,8 @@ namespace SmartArrangement
 		}
 
 		/// <summary>
-		/// Bottom and top must have the same point count; the point indices set here are what Clone
-		/// uses to rewire polygon corners to the copied points.
+		/// Bottom and top must have the same point count; each point's index is set to its place in
+		/// points3.
 		/// </summary>
 		public PolyProxy(Polygon bot, Polygon top)
 		{
@@ -804,7 +804,7 @@ namespace SmartArrangement
 				Polygon polygon4 = list3[num];
 				for (int i = 0; i < polygon2.points3.Count; i++)
 				{
-					int index = polygon2.points3[i].index;
+					int index = points3.IndexOf(polygon2.points3[i]);
 					polygon4.points3[i] = list2[index];
 				}
 				num++;

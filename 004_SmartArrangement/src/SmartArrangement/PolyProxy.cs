@@ -715,7 +715,7 @@ namespace SmartArrangement
         public MyGeometry.Vector3d GetLongestDirection() 
         {
             if (scale.x > scale.y && scale.x > scale.z) return new MyGeometry.Vector3d(1, 0, 0);
-            else if (scale.y > scale.z && scale.y > scale.x) return new MyGeometry.Vector3d(0, 1, 0);
+            else if (scale.y > scale.z && scale.y >= scale.x) return new MyGeometry.Vector3d(0, 1, 0);
             else return new MyGeometry.Vector3d(0, 0, 1);
         }
 

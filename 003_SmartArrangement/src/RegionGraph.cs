@@ -179,12 +179,12 @@ namespace SmartArrangement
                         foreach (RNode dt1 in node.adjnodes)
                         {
                             adjnode = dt1;
-                            if (!adjnode.visited && adjnode.type != 0)
+                            if (!adjnode.visited)
                             {
                                 todonodes.Enqueue(adjnode);
                                 adjnode.visited = true;
                                 loop.Add(adjnode); 
-                                // Takes only the first unvisited free neighbour, so the walk
+                                // Takes only the first unvisited neighbour, so the walk
                                 // follows one chain.
                                 break;
                             }
@@ -256,7 +256,7 @@ namespace SmartArrangement
                 // Both ends are unmarked so they can start or end later regions too.
                 tmpgroup[0].visited = tmpgroup[tmpgroup.Count - 1].visited = false;
                 List<List<RNode>> paths = new List<List<RNode>>();
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < 2 && starti >= 0 && endi >= 0; i++)
                 {
                     int s = i == 0 ? 1 : -1;
                     bool exitfixednode = false;

@@ -169,6 +169,8 @@ namespace SmartArrangement
 
             #region  find outerloop nodes
 
+            foreach (RNode rn in nodes)
+                rn.visited = false;
             foreach (RNode node in nodes)
             {
                 if (node.type == 1)

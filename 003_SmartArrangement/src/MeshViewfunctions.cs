@@ -778,7 +778,7 @@ namespace SmartArrangement
 
 					for (int j = 0; j < npart; ++j)
 					{
-						PA _pa1 = p1.parrs[j];
+						PA _pa1 = p1.parrs[_perm1[j]];
 						PA _pa2 = p2.parrs[j];
 						if (!this.IsFunctionalCompatible(_pa1.functionalities, _pa2.functionalities))
 						{

@@ -218,16 +218,18 @@ namespace SmartArrangement
             
             int count = srcpts.Count;
             double sx = 0, sy = 0, sz = 0;
+            double dx = 0, dy = 0, dz = 0;
             for (int i = 0; i < count; i++)
             {
                 Vector3d v0 = srcpts[i] - src_center;
                 Vector3d v1 = tarpts[i] - tar_center;
-                // The per-axis scale is the mean ratio of centered tar to src offsets. If any src
-                // offset is zero on an axis, the division gives Inf or NaN and that axis falls
+                // The per-axis scale is the least-squares ratio of centered tar to src offsets. If
+                // every src offset is zero on an axis, the division gives NaN and that axis falls
                 // back to scale 1.
-                sx += v1.x / v0.x; sy += v1.y / v0.y; sz += v1.z / v0.z;
+                sx += v1.x * v0.x; sy += v1.y * v0.y; sz += v1.z * v0.z;
+                dx += v0.x * v0.x; dy += v0.y * v0.y; dz += v0.z * v0.z;
             }
-            sx /= count; sy /= count; sz /= count;
+            sx /= dx; sy /= dy; sz /= dz;
             if (Double.IsNaN(sx) || Double.IsInfinity(sx))
                 sx = 1;
             if (Double.IsNaN(sy) || Double.IsInfinity(sy))

@@ -157,7 +157,7 @@ namespace IsolineSegmentation
             byte[] scrPixelData = new byte[w * h * 3];
 
             Gl.glReadPixels(0, 0, w, h, //注意img大小
-                Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, scrPixelData);
+                Gl.GL_BGR, Gl.GL_UNSIGNED_BYTE, scrPixelData);
 
 
             Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte> bm = new Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte>(w, h);
@@ -179,7 +179,7 @@ namespace IsolineSegmentation
             int[] cellnbrs = { 64 };
             // 800 * 64 = 51,200 floats. Descriptor i starts at i * 64.
             float[] galifs = new float[npts[0] * cellnbrs[0]];
-            char[] cch = file.ToCharArray();
+            char[] cch = (file + "\0").ToCharArray();
 
             fixed (char* c = cch)
             {
@@ -195,12 +195,11 @@ namespace IsolineSegmentation
 
             int pntnbrs = npts[0];
             int cellnbr = cellnbrs[0];
-            // One bin per cluster centre. The index into it is the centre index j, while its
-            // length comes from the descriptor size.
-            int[] hists = new int[cellnbr];
 
             float[][] kmeanscntrs = MeshView.kmeanscntrs;
             int kmeansnbr = kmeanscntrs.Length;
+            // One bin per cluster centre, indexed by the centre index j.
+            int[] hists = new int[kmeansnbr];
             //for each galif compute its hist based on the kmeans result
             for (int i = 0; i < pntnbrs; i++)
             {
@@ -252,7 +251,7 @@ namespace IsolineSegmentation
                     if ( cur_selectedindices.Contains(j)) continue;
                     int sqrdiff_tmp = 0;
                     int[] cur_vocab = vocabulary[j];
-                    for (int k = 0; k < cellnbr; k++)
+                    for (int k = 0; k < kmeansnbr; k++)
                     {
                         int diff_tmp = cur_vocab[k] - hists[k];
                         sqrdiff_tmp += diff_tmp * diff_tmp;

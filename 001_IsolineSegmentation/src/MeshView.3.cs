@@ -916,7 +916,7 @@ namespace IsolineSegmentation
             byte[] imgBufSource = new byte[w * h * 3];            
             // Redraws again just before the read, so the back buffer holds the sketch-only frame.
             this.Refresh();
-            Gl.glReadPixels(rect.X, rect.Y, rect.Width, rect.Height, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, imgBufSource);
+            Gl.glReadPixels(rect.X, rect.Y, rect.Width, rect.Height, Gl.GL_BGR, Gl.GL_UNSIGNED_BYTE, imgBufSource);
 
             Emgu.CV.Image<Emgu.CV.Structure.Bgr, Byte> sketchimage = new Emgu.CV.Image<Emgu.CV.Structure.Bgr, Byte>(w, h);
             sketchimage.Bytes = imgBufSource;

@@ -299,7 +299,7 @@ namespace IsolineSegmentation
         }
         public void LoadCuboidComponent(int index)
         {
-            if ((index2imgfilelookupmap != null) && index2imgfilelookupmap.ContainsKey(index))
+            if (index2imgfilelookupmap != null && topmatches != null && index >= 0 && index < topmatches.Length && index2imgfilelookupmap.ContainsKey(topmatches[index]))
             {
                 // The index picks a rank in topmatches, and the file is looked up by the
                 // vocabulary index stored at that rank.

@@ -80,6 +80,13 @@ namespace SmartArrangement.Tests
             app.Click("buttonCloseModel_Click");
             Assert.Equal(tabCount, tabs.TabCount);
             Assert.DoesNotContain(rec, app.View.meshes);
+
+            // with no mesh open, saving writes nothing
+            Assert.Null(app.View.MeshRecord);
+            string none = Path.Combine(dir, "none.obj");
+            app.AnswerNextFileDialog(none);
+            app.Click("meshToolStripMenuItem_Click");
+            Assert.False(File.Exists(none));
         }
 
         [Fact]

@@ -140,23 +140,30 @@ namespace SmartArrangement.Tests
             }
         }
 
-        [Fact]
-        public void FitCircle3DFindsARingAroundAVerticalAxis()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void FitCircle3DFindsARingAroundItsAxis(int axis)
         {
-            // three rings of a cylinder (radius 0.04, axis along y through (0.3, 0, 0.1)) with radial normals
+            // three rings of a cylinder (radius 0.04, axis along y or z through (0.3, 0, 0.1)) with radial normals
             var pos = new List<Vector3d>();
             var nor = new List<Vector3d>();
             for (int k = -1; k <= 1; k++)
                 for (int s = 0; s < 16; s++)
                 {
-                    Vector3d r = new Vector3d(Math.Cos(s * Math.PI / 8), 0, Math.Sin(s * Math.PI / 8));
-                    pos.Add(new Vector3d(0.3, 0.05 * k, 0.1) + r * 0.04);
+                    Vector3d r = new Vector3d(Math.Cos(s * Math.PI / 8), 0, 0);
+                    r[3 - axis] = Math.Sin(s * Math.PI / 8);
+                    Vector3d along = new Vector3d();
+                    along[axis] = 0.05 * k;
+                    pos.Add(new Vector3d(0.3, 0, 0.1) + along + r * 0.04);
                     nor.Add(r);
                 }
             Circle3D c = app.View.GetBestFit3DCircle(pos, nor);
             Assert.Equal(0.04, c.radius, 6);
             Assert.True((c.center - new Vector3d(0.3, 0, 0.1)).Length() < 1e-6);
-            Assert.Equal(1, Math.Abs(c.normal.y), 6);
+            Assert.Equal(1, Math.Abs(c.normal[axis]), 6);
+            // the polygon drawn for it lies on the ring
+            Assert.All(c.plg.points3, p => Assert.Equal(0.04, (p.pos - c.center).Length(), 6));
         }
 
         static object Grid(Form f)

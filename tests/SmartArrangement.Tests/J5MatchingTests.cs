@@ -72,6 +72,19 @@ namespace SmartArrangement.Tests
         }
 
         [Fact]
+        public void MatchingWithAFixedNumberOfClustersFindsTheFinalArrangements()
+        {
+            app.AfterGetGraphs(v =>
+            {
+                // Get Graphs' options with Optimize K off: M clusters into ClusterNumber colours
+                v.opt.OptimizeK = false;
+                app.Click("buttonMatch_Click_1");
+                Assert.Equal(v.opt.ClusterNumber, v.numFinalColors);
+                Assert.NotEmpty(v.finalConsistentArrangements);
+            });
+        }
+
+        [Fact]
         public void VisGraphNavigationDrawsTheNodesAndHoveringPicksOne()
         {
             Matched(v =>

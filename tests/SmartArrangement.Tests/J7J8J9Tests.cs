@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using MyGeometry;
@@ -46,35 +48,43 @@ namespace SmartArrangement.Tests
         [Fact]
         public void RectifyTurnsTheAxisOfTheTwoSelectedPartsOntoX()
         {
-            // two cubes of side 0.2, centres (-0.3, -0.4, 0) and (0.3, 0, 0); lowest y -0.5 keeps the grid
-            StringBuilder obj = new StringBuilder();
-            foreach (double[] c in new[] { new[] { -0.3, -0.4 }, new[] { 0.3, 0.0 } })
-                for (int i = 0; i < 8; i++)
-                    obj.AppendFormat("v {0} {1} {2}\n", c[0] + ((i & 4) == 0 ? -0.1 : 0.1), c[1] + ((i & 2) == 0 ? -0.1 : 0.1), (i & 1) == 0 ? -0.1 : 0.1);
-            foreach (int o in new[] { 1, 9 })
-                foreach (int[] f in new[] { new[] { 0, 1, 3, 2 }, new[] { 4, 6, 7, 5 }, new[] { 0, 4, 5, 1 }, new[] { 2, 3, 7, 6 }, new[] { 0, 2, 6, 4 }, new[] { 1, 5, 7, 3 } })
-                    obj.AppendFormat("f {0} {1} {2} {3}\n", f[0] + o, f[1] + o, f[2] + o, f[3] + o);
-            Mesh mesh = new Mesh(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(obj.ToString()))), "obj");
-            MeshRecord rec = new MeshRecord(mesh);
-            MeshView v = app.View;
-            try
+            // centres (-0.3, -0.4, 0) and (0.3, 0, 0); lowest y -0.5 keeps the grid
+            OpenTwoCubes(-0.4, 0.0, mesh =>
             {
-                // as FormMain.LoadMesh does once the file is chosen
-                v.SetModel(rec);
-                v.meshComponents = v.DividMeshIntoCompnents(mesh);
-                v.selectedMeshComponents.AddRange(v.meshComponents);
+                app.View.selectedMeshComponents.AddRange(app.View.meshComponents);
                 app.Click("toolStripButtonCuboidTranslation_Click");
                 Vector3d a = Centre(mesh, 0), b = Centre(mesh, 8);
                 Assert.Equal(0, a.y - b.y, 9);
                 Assert.Equal(0, a.z - b.z, 9);
                 Assert.Equal(new Vector3d(0.6, 0.4, 0).Length(), b.x - a.x, 9);
-            }
-            finally
+            });
+            // two parts already on x stay where they are
+            OpenTwoCubes(-0.4, -0.4, mesh =>
             {
-                v.meshes.Remove(rec);
-                v.MeshRecord = null;
-                Restore(v.currgraph.meshComponents, null, v.gindex);
-            }
+                double[] start = (double[])mesh.VertexPos.Clone();
+                app.View.selectedMeshComponents.AddRange(app.View.meshComponents);
+                app.Click("toolStripButtonCuboidTranslation_Click");
+                Assert.Equal(start, mesh.VertexPos);
+            });
+        }
+
+        [Fact]
+        public void APartWithoutProxyOrContactsIsLeftByTheRefitAndWidenedByTheWidthBar()
+        {
+            TrackBar bar = (TrackBar)ProgramFixture.Get(app.Form, "trackBar2");
+            OpenTwoCubes(-0.4, -0.4, mesh =>
+            {
+                MeshComponent right = app.View.meshComponents.Single(c => c.mesh.MinCoord().x > 0);
+                app.View.selectedMeshComponents.Add(right);
+                app.Click("cuboidToolStripMenuItem_Click");
+                Assert.Null(right.proxy);
+                bar.Value = 3;
+                app.Click("trackBar2_Scroll");
+                bar.Value = 0;
+                // x from 0.2..0.4 scaled by 1.3 about the origin
+                Assert.Equal(0.26, right.mesh.MinCoord().x, 9);
+                Assert.Equal(0.52, right.mesh.MaxCoord().x, 9);
+            });
         }
 
         [Fact]
@@ -197,6 +207,36 @@ namespace SmartArrangement.Tests
         static (Vector3d, CoordinateFrame)[] Proxies(List<MeshComponent> comps)
         {
             return comps.ConvertAll(c => (c.proxy.scale, c.proxy.frame)).ToArray();
+        }
+
+        /// <summary>
+        /// Two cubes of side 0.2 centred at (-0.3, y0, 0) and (0.3, y1, 0), opened and split into their parts as
+        /// FormMain.LoadMesh does once the file is chosen; the job gets the mesh, then the database graph comes back.
+        /// </summary>
+        void OpenTwoCubes(double y0, double y1, Action<Mesh> job)
+        {
+            StringBuilder obj = new StringBuilder();
+            foreach (double[] c in new[] { new[] { -0.3, y0 }, new[] { 0.3, y1 } })
+                for (int i = 0; i < 8; i++)
+                    obj.AppendFormat("v {0} {1} {2}\n", c[0] + ((i & 4) == 0 ? -0.1 : 0.1), c[1] + ((i & 2) == 0 ? -0.1 : 0.1), (i & 1) == 0 ? -0.1 : 0.1);
+            foreach (int o in new[] { 1, 9 })
+                foreach (int[] f in new[] { new[] { 0, 1, 3, 2 }, new[] { 4, 6, 7, 5 }, new[] { 0, 4, 5, 1 }, new[] { 2, 3, 7, 6 }, new[] { 0, 2, 6, 4 }, new[] { 1, 5, 7, 3 } })
+                    obj.AppendFormat("f {0} {1} {2} {3}\n", f[0] + o, f[1] + o, f[2] + o, f[3] + o);
+            Mesh mesh = new Mesh(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(obj.ToString()))), "obj");
+            MeshRecord rec = new MeshRecord(mesh);
+            MeshView v = app.View;
+            try
+            {
+                v.SetModel(rec);
+                v.meshComponents = v.DividMeshIntoCompnents(mesh);
+                job(mesh);
+            }
+            finally
+            {
+                v.meshes.Remove(rec);
+                v.MeshRecord = null;
+                Restore(v.currgraph.meshComponents, null, v.gindex);
+            }
         }
 
         /// <summary>Puts the parts back where they were loaded (their rest positions) and the graph back.</summary>

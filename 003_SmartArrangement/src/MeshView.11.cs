@@ -923,10 +923,11 @@ namespace SmartArrangement
 
                 if (m.mesh == null)
                     m.CreateMesh(meshRecord.Mesh);
-                // Each component is centred before writing. SaveMeshInGroups skips this step and
-                // keeps the mesh's own coordinates.
-                m.mesh.MoveToCenter();
-                m.mesh.Write(sw);
+                // A centred copy of each component is written, so the part on screen stays where it
+                // is. SaveMeshInGroups skips this step and keeps the mesh's own coordinates.
+                Mesh centred = new Mesh((double[])m.mesh.VertexPos.Clone(), m.mesh.FaceIndex);
+                centred.MoveToCenter();
+                centred.Write(sw);
 
                 sw.Close();
 

@@ -1001,11 +1001,12 @@ namespace SmartArrangement
             {
                 string output = filename + "_" + count + ".obj";
                 StreamWriter sw = new StreamWriter(output);
-                // The component mesh is built on demand from the full mesh and then centred before
-                // writing.
+                // The component mesh is built on demand from the full mesh; a centred copy of it is
+                // written, so the part on screen stays where it is.
                 if (mc.mesh == null) mc.CreateMesh(meshRecord.Mesh);
-                mc.mesh.MoveToCenter();
-                mc.mesh.Write(sw);
+                Mesh centred = new Mesh((double[])mc.mesh.VertexPos.Clone(), mc.mesh.FaceIndex);
+                centred.MoveToCenter();
+                centred.Write(sw);
 
                 //write the components
                 sw.Close();

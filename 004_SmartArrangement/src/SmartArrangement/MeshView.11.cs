@@ -494,12 +494,13 @@ namespace SmartArrangement
                 // needed.
                 if (component.mesh == null) { component.CreateMesh(meshRecord.Mesh); }
 
-                // Recenters the component mesh itself. The placement is kept separately as
-                // node.pos in the graph file, and LoadSpatialGraphs restores it by translating the
-                // loaded mesh by node.pos.
-                component.mesh.MoveToCenter();
+                // A recentred copy of the component mesh is written, so the part on screen stays
+                // where it is. The placement is kept separately as node.pos in the graph file, and
+                // LoadSpatialGraphs restores it by translating the loaded mesh by node.pos.
+                Mesh centred = new Mesh((double[])component.mesh.VertexPos.Clone(), component.mesh.FaceIndex);
+                centred.MoveToCenter();
 
-                component.mesh.Write(sw);
+                centred.Write(sw);
                 //close writter
                 sw.Close();
                 ++componentindex;

@@ -66,6 +66,8 @@ namespace SmartArrangement.Tests
                 app.AnswerNextDialog(DialogResult.OK, f => ((MixClassOption)Grid(f)).sourceClass = "stool");
                 app.Click("componentGraphToolStripMenuItem_Click");
                 Assert.True(File.Exists("data/components/stool_1.obj"));
+                // centred copies go to the files; the parts stay where saving put the model, on the ground
+                Assert.Equal(-0.5, v.meshComponents.Min(c => c.mesh.MinCoord().y), 9);
                 Assert.Contains("# .\\data\\components\\stool.obj stool", File.ReadAllText("data/spatialGraphs.txt"));
 
                 // the next start reads it back, and + steps onto it

@@ -108,9 +108,9 @@ namespace SmartArrangement
             foreach (MeshComponent component in selectedMeshComponents)
             {
                 PolyProxy p = component.proxy;
-                // A proxy already of the requested type is kept; the others are refitted from the
-                // stored frame and half-extents.
-                if (p.type == type) continue;
+                // A proxy already of the requested type is kept, and so is a missing one; the others
+                // are refitted from the stored frame and half-extents.
+                if (p == null || p.type == type) continue;
                 Vector3d pt = p.center.pos;
                 Vector3d scale = p.scale;
                 CoordinateFrame frame = p.frame;
@@ -499,11 +499,14 @@ namespace SmartArrangement
             {
                 Matrix4d trans = Matrix4d.ScalingMatrix(ratio, 1, 1);
                 component.mesh.TransformFromOld(trans);
-                component.proxy.TransFromOld(trans);
+                if (component.proxy != null) component.proxy.TransFromOld(trans);
                 component.boundingBox.TransFromOld(trans);
-                // Unlike the height change, this loop assumes contacts is not null.
-                foreach(Contact c in component.contacts)
-                    c.Transform(trans);
+                // As in the height change, components without contacts skip this loop.
+                if (component.contacts != null)
+                {
+                    foreach(Contact c in component.contacts)
+                        c.Transform(trans);
+                }
                 component.handled = true;
             }
             DeformPropagate();
@@ -910,18 +913,22 @@ namespace SmartArrangement
                 T = Matrix4d.TranslationMatrix(glo_trans);
                 int n = srcpts.Count;
                 double xscale = 0, yscale = 0, zscale = 0;
-                // Per-axis scale is the average of target over source offsets from each centroid;
-                // a source offset of zero on an axis gives NaN or infinity, which is replaced by 1
-                // below.
+                double sxx = 0, syy = 0, szz = 0;
+                // Per-axis scale is the least-squares ratio of target to source offsets from each
+                // centroid; when every source offset on an axis is zero it is NaN, which is
+                // replaced by 1 below.
                 for (int i = 0; i < n; i++)
                 {
                     Vector3d s = srcpts[i] - srcc;
                     Vector3d t = tarpts[i] - tarc;
-                    xscale += t.x / s.x;
-                    yscale += t.y / s.y;
-                    zscale += t.z / s.z;
+                    xscale += t.x * s.x;
+                    yscale += t.y * s.y;
+                    zscale += t.z * s.z;
+                    sxx += s.x * s.x;
+                    syy += s.y * s.y;
+                    szz += s.z * s.z;
                 }
-                xscale /= n; yscale /= n; zscale /= n;
+                xscale /= sxx; yscale /= syy; zscale /= szz;
                 if (double.IsNaN(xscale) || double.IsInfinity(xscale))
                 {
                     xscale = 1;

@@ -199,6 +199,8 @@ namespace SmartArrangement
                         comp.vertexPos[j + 1] -= miny;
                     }
                     comp.boundingBox.center.pos.y -= miny;
+                    foreach (Point3 p in comp.boundingBox.points3)
+                        p.pos.y -= miny;
                 }
             }
             if (componentGraph != null)
@@ -473,6 +475,7 @@ namespace SmartArrangement
             // The whole mesh is rotated about the midpoint of the two centroids so that the A-to-B
             // axis lines up with +x.
             Vector3d rot = prin1.Cross(refvec);
+            if (rot.Length() == 0.0) return;
             Vector3d rotaxis = rot.Normalize();
             Matrix4d rm = Matrix4d.RotationMatrix(rotaxis, rad);
 

@@ -491,13 +491,12 @@ namespace SmartArrangement
             foreach (Polygon ply in polygons)
             {
                 // Each face of the copy is pointed at the copied Point3 objects, looked up by
-                // index. Corners shared between faces stay shared, so moving a copied point moves
-                // every face that uses it. This needs each Point3.index to equal its position in
-                // points3.
+                // their place in points3. Corners shared between faces stay shared, so moving a
+                // copied point moves every face that uses it.
                 Polygon ppp = ply;
                 Polygon prim = polygons2[k];
                 for(int v=0;v<ppp.points3.Count;++v){
-                    int tindex = ppp.points3[v].index;
+                    int tindex = points3.IndexOf(ppp.points3[v]);
                     prim.points3[v] = pts3[tindex];
                 }
                 k++;
@@ -565,6 +564,7 @@ namespace SmartArrangement
             }
 
             PolyProxy proxy = new PolyProxy(pts2, pts3);
+            proxy.polygons.Clear();
 
             proxy.AddPolygon(bot);
             proxy.AddPolygon(top);
@@ -747,10 +747,10 @@ namespace SmartArrangement
         /// <returns></returns>
         public Vector3d GetLongestDirection()
         {
-            // When extents tie, z wins. For example, scale (2,2,1) gives (0,0,1).
+            // When extents tie, the later axis wins. For example, scale (2,2,1) gives (0,1,0).
             if (this.scale[0] > this.scale[1] && this.scale[0] > this.scale[2])
                 return new Vector3d(1, 0, 0);
-            else if (this.scale[1] > this.scale[2] && this.scale[1] > this.scale[0])
+            else if (this.scale[1] > this.scale[2] && this.scale[1] >= this.scale[0])
                 return new Vector3d(0, 1, 0);
             else return new Vector3d(0, 0, 1);
         }
@@ -967,8 +967,7 @@ namespace SmartArrangement
             points3 = pts;
 
             int index = 0;
-            // Point3.index is set to the position in points3. Clone relies on this to rewire faces
-            // onto the copied points.
+            // Point3.index is set to the position in points3.
             foreach (Point3 p3 in points3) p3.index = index++;
 
             AddPolygon(bot);
@@ -1387,15 +1386,16 @@ namespace SmartArrangement
             {
                 tp.center.UpdateOldPos();
                 // After commit, each handle's start is reset to its new center, so the next drag
-                // measures from there.
-                tp.start.pos = tp.center.pos;
+                // measures from there; a released handle gets a new start there.
+                if (tp.start == null) tp.start = new Point3(tp.center.pos); else tp.start.pos = tp.center.pos;
                 tp.Update();
             }
             foreach (RotationMetaphor rp in rotatmetaphors)
             {
                 rp.center.UpdateOldPos();
-                // start must already exist here, because this assigns into its position.
-                rp.start.pos = rp.center.pos;
+                // A rotation handle that was never dragged has no start.
+                if (rp.start != null)
+                    rp.start.pos = rp.center.pos;
                 rp.Compute();
             }
 

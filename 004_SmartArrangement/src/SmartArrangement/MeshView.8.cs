@@ -232,6 +232,8 @@ namespace SmartArrangement
             var edgeSB = new ComponentGraphEdge(nodeSmall, nodeBig, false);
             nodeSmall.edges.Add(edgeSB);
             nodeBig.edges.Add(edgeSB);
+            nodeSmall.AddAdjNode(nodeBig);
+            nodeBig.AddAdjNode(nodeSmall);
             g.edges.Add(edgeSB);
             g.nodes.Add(nodeSmall);
             g.nodes.Add(nodeBig);
@@ -644,9 +646,7 @@ namespace SmartArrangement
                     foreach (var node in pa2.nodes)
                     {
                         var ratio = nodevol[kk++];
-                        // When pa1 is the single node, the full val is added once for each node of
-                        // pa2 under that node's color.
-                        colorlikelyhood[pa1.nodes[0].index, node.colorIndex] += val;
+                        colorlikelyhood[pa1.nodes[0].index, node.colorIndex] += val * ratio;
                     }
                 }
                 else

@@ -599,7 +599,7 @@ namespace ShapeGraph
             foreach (ModelGraphNode mg in modelGraph.graphNodes)
             {
                 Point3 center = mg.meshComponent.boundingBox.center;
-                Color c = colorMall[mg.nodeType];
+                Color c = colorMall[mg.nodeType < 0 ? 0 : mg.nodeType];
                 Gl.glColor3ub(c.R, c.G, c.B);
                 {
 
@@ -982,10 +982,9 @@ namespace ShapeGraph
            {
 
                if (OutputFlag) return;
-               // Falling stops once the center is within minErr of height zero, so the model is
-               // assumed to rest with its floor near y = 0. If the ball starts below that band and
-               // away from zero, this loop never stops.
-               if (Math.Abs(ballCenter.y) < minErr) return;
+               // Falling stops once the center is below minErr, so the model is assumed to rest
+               // with its floor near y = 0.
+               if (ballCenter.y < minErr) return;
 
                trackball.Transform(step2);
 
@@ -1117,11 +1116,11 @@ namespace ShapeGraph
                    if (OutputFlag)
                    {
                        // At an output part the ball first drops straight down until its center
-                       // height is within minErr of zero, then rolls a shorter distance.
+                       // height is below minErr, then rolls a shorter distance.
                        t = (int)(frameRate * 0.35);
                        while (true)
                        {
-                           if (Math.Abs(ballCenter.y) < minErr) break;
+                           if (ballCenter.y < minErr) break;
 
                            trackball.Transform(step2);
 

@@ -1304,9 +1304,11 @@ namespace ShapeGraph
                 {
                     for (int i = 0, j = 0; i < mc.vertexCount; ++i, j += 3)
                         mc.vertexPos[j + 1] -= minY;
-                    // The components and their bounding-box centers are shifted by the same amount
-                    // so they stay aligned with the mesh.
+                    // The components and their bounding-box centers and corners are shifted by the
+                    // same amount so they stay aligned with the mesh.
                     mc.boundingBox.center.pos.y -= minY;
+                    foreach (Point3 p in mc.boundingBox.points3)
+                        p.pos.y -= minY;
                 }
             }
             
@@ -1504,7 +1506,7 @@ namespace ShapeGraph
             foreach (ModelGraphNode node in modelGraph.graphNodes)
             {
                 Point3 p = node.meshComponent.boundingBox.center;
-                Color c = colorMall[node.nodeType];
+                Color c = colorMall[node.nodeType < 0 ? 0 : node.nodeType];
                 Gl.glColor3ub(c.R, c.G, c.B);
                 Gl.glPushMatrix();
                 Gl.glTranslated(p.pos.x, p.pos.y, p.pos.z);
@@ -1577,10 +1579,10 @@ namespace ShapeGraph
                 ModelGraphNode currNode = edge.conntectingNodes[0];
                 ModelGraphNode nextNode = edge.conntectingNodes[1];
 
-                // A null endpoint is only noticed here. The vertex calls below still dereference
-                // it.
+                // An edge with a null endpoint is skipped, so the vertex calls below never
+                // dereference it.
                 if (currNode == null || nextNode == null)
-                    cc = Color.Black;
+                    continue;
 
                 if (edge.isDummyEdge)
                 {

@@ -10,17 +10,17 @@ using Xunit;
 namespace SmartArrangement.Tests
 {
     /// <summary>
-    /// J1 (open, split, turn, save and close a mesh) and J2 (trackball, camera and colour scheme
+    /// Opening, splitting, turning, saving and closing a mesh, and the view (trackball, camera and colour scheme
     /// files), run through FormMain's handlers with their file dialogs answered.
     /// </summary>
     [Collection("Program")]
-    public class J1J2Tests : IDisposable
+    public class MeshAndViewTests : IDisposable
     {
         readonly ProgramFixture app;
-        readonly string dir = Path.Combine(Path.GetTempPath(), "J1J2." + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "MeshAndView." + Guid.NewGuid().ToString("N"));
         readonly List<MeshComponent> startComponents;
 
-        public J1J2Tests(ProgramFixture app)
+        public MeshAndViewTests(ProgramFixture app)
         {
             this.app = app;
             Directory.CreateDirectory(dir);
@@ -55,7 +55,7 @@ namespace SmartArrangement.Tests
         }
 
         [Fact]
-        public void J1_OpenSplitTurnSaveAndCloseAMesh()
+        public void OpenSplitTurnSaveAndCloseAMesh()
         {
             // two triangles of one square, each with its own vertices, and a triangle apart
             string obj = Write("square.obj", "v 0 0 0\nv 0.2 0 0\nv 0.2 0.2 0\nv 0 0 0\nv 0.2 0.2 0\nv 0 0.2 0\n" +
@@ -112,7 +112,7 @@ namespace SmartArrangement.Tests
         }
 
         [Fact]
-        public void J2_TrackballTurnsTheViewAndTheCameraFileBringsItBack()
+        public void TrackballTurnsTheViewAndTheCameraFileBringsItBack()
         {
             MeshView.EnumOperationMode mode = app.View.CurrentMode;
             app.Click("toolStripButtonViewTool_Click");

@@ -10,14 +10,14 @@ using Xunit;
 namespace SmartArrangement.Tests
 {
     /// <summary>
-    /// J7 deform (track bars, rectify), J8 physics (Simulation button and timer, demo), J9 point clouds,
+    /// Deforming (track bars, rectify), physics (Simulation button and timer, demo) and point clouds,
     /// on the first chair of the database (seat, back, two legs standing on y = -0.35).
     /// </summary>
     [Collection("Program")]
-    public class J7J8J9Tests
+    public class DeformPhysicsAndPointCloudTests
     {
         readonly ProgramFixture app;
-        public J7J8J9Tests(ProgramFixture app) { this.app = app; }
+        public DeformPhysicsAndPointCloudTests(ProgramFixture app) { this.app = app; }
 
         [Fact]
         public void HeightTrackBarLiftsTheSelectedLegsAndTheSeatFollows()
@@ -165,7 +165,7 @@ namespace SmartArrangement.Tests
         [Fact]
         public void LoadSketchShowsThePointsInTheirPaletteColours()
         {
-            string file = Path.Combine(Path.GetTempPath(), "J9points.txt");
+            string file = Path.Combine(Path.GetTempPath(), "points.txt");
             File.WriteAllText(file, "0 0.1 0.2 0\n1.5\t-2 3 2\nnot a point\n");
             MeshView v = app.View;
             try

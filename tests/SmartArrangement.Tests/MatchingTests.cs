@@ -10,14 +10,14 @@ using Xunit;
 namespace SmartArrangement.Tests
 {
     /// <summary>
-    /// J5 matching: M over the graphs Get Graphs loaded (the eight chairs), the matrix pictures M1-M3, TEST's file
+    /// Matching: M over the graphs Get Graphs loaded (the eight chairs), the matrix pictures M1-M3, TEST's file
     /// of the final arrangement, and VisGraph Navigation.
     /// </summary>
     [Collection("Program")]
-    public class J5MatchingTests
+    public class MatchingTests
     {
         readonly ProgramFixture app;
-        public J5MatchingTests(ProgramFixture app) { this.app = app; }
+        public MatchingTests(ProgramFixture app) { this.app = app; }
 
         /// <summary>Get Graphs (CHAIR) and M, then the job.</summary>
         void Matched(Action<MeshView> job)

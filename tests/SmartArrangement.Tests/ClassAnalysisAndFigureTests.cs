@@ -8,14 +8,14 @@ using Xunit;
 namespace SmartArrangement.Tests
 {
     /// <summary>
-    /// J5 class analysis over the database and J6 figure exports. Drive paths stay as the program
+    /// Class analysis over the database and figure exports. Drive paths stay as the program
     /// writes them; under MONO_IOMAP they are folders of the working folder (D:\Data\... is "D:/Data/...").
     /// </summary>
     [Collection("Program")]
-    public class J5J6Tests
+    public class ClassAnalysisAndFigureTests
     {
         readonly ProgramFixture app;
-        public J5J6Tests(ProgramFixture app) { this.app = app; }
+        public ClassAnalysisAndFigureTests(ProgramFixture app) { this.app = app; }
 
         [Fact]
         public void ClassAnalysisGetsSimplifiesBrowsesAndSaves()

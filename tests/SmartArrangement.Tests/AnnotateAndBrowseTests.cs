@@ -10,13 +10,13 @@ using Xunit;
 namespace SmartArrangement.Tests
 {
     /// <summary>
-    /// J3 (annotate a mesh's parts and their graph, save them to the database) and J4 (browse the database).
+    /// Annotating a mesh's parts and their graph and saving them to the database, and browsing the database.
     /// </summary>
     [Collection("Program")]
-    public class J3J4Tests
+    public class AnnotateAndBrowseTests
     {
         readonly ProgramFixture app;
-        public J3J4Tests(ProgramFixture app) { this.app = app; }
+        public AnnotateAndBrowseTests(ProgramFixture app) { this.app = app; }
 
         // A stool: a seat and, apart from it, one leg (two connected parts).
         const string StoolObj = "v -0.2 0.275 -0.2\nv 0.2 0.275 -0.2\nv -0.2 0.325 -0.2\nv 0.2 0.325 -0.2\n" +
@@ -27,7 +27,7 @@ namespace SmartArrangement.Tests
             "f 9 11 12 10\nf 13 14 16 15\nf 9 10 14 13\nf 11 15 16 12\nf 9 13 15 11\nf 10 12 16 14\n";
 
         [Fact]
-        public void J3_PartsTaggedAndJoinedAreSavedAndLoadBack()
+        public void PartsTaggedAndJoinedAreSavedAndLoadBack()
         {
             MeshView v = app.View;
             // an absolute path, as the file dialog gives it
@@ -102,7 +102,7 @@ namespace SmartArrangement.Tests
         }
 
         [Fact]
-        public void J4_GraphsAreBrowsedByStepMenuAndClass()
+        public void GraphsAreBrowsedByStepMenuAndClass()
         {
             MeshView v = app.View;
             List<ComponentGraph> graphs = MeshView.spatialgraphs;

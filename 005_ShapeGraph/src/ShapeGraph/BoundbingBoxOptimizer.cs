@@ -232,7 +232,7 @@ namespace ShapeGraph
             // for the extents and heightWeight for the middle extent.
             for (count = 0; count < initialx.Length; count++)
             {
-                double w = (count % 6 == 4) ? heightWeight : (count % 6 >= 3 ? scaleWeight : 1);
+                double w = (count % nParaPerUnit == 4) ? heightWeight : (count % nParaPerUnit >= 3 ? scaleWeight : 1);
                 funcs[count] = w * (x[count] - initialx[count]);
                 jac[count, count] = w;
             }

@@ -113,17 +113,16 @@ namespace SmartArrangement
             List<Vector3d> adjDirections = new List<Vector3d>();
 
             int index = -1;
-            double maxZ = double.MinValue;
+            double maxY = double.MinValue;
             foreach (MeshComponent mc in meshComponent.adjComponents)
             {
                 Vector3d p = mc.boundingBox.center.pos;
                 Vector3d direction = p; direction -= center;
                 adjDirections.Add(direction);
-                // The starting neighbour is the one with the largest y; the name maxZ does not
-                // match this.
-                if (p.y > (maxZ))
+                // The starting neighbour is the one with the largest y.
+                if (p.y > maxY)
                 {
-                    maxZ = p.y;
+                    maxY = p.y;
                     index = adjDirections.Count - 1;
                 }
             }

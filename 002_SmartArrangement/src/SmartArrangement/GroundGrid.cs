@@ -18,9 +18,9 @@ namespace SmartArrangement
             var halfwidth = w / 2.0;
             var halfheight = h / 2.0;
             // Height is written into y, so the plane lies in x-z with y up.
-            var hegith = zlevel;
+            var level = zlevel;
             // Corners are ordered around the rectangle so the polygon does not self-intersect.
-            var points = new Point3[4] { new Point3(new Vector3d(-halfwidth, hegith, -halfheight)) , new Point3(new Vector3d(-halfwidth, hegith, halfheight)), new Point3(new Vector3d(halfwidth, hegith, halfheight)), new Point3(new Vector3d(halfwidth, hegith, -halfheight)) };
+            var points = new Point3[4] { new Point3(new Vector3d(-halfwidth, level, -halfheight)) , new Point3(new Vector3d(-halfwidth, level, halfheight)), new Point3(new Vector3d(halfwidth, level, halfheight)), new Point3(new Vector3d(halfwidth, level, -halfheight)) };
             this.rows = rows;
             this.cols = cols;
             this.width = w;

@@ -528,8 +528,8 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// Despite the name, this swaps columns k and l. It uses the row count as the loop bound,
-        /// so it assumes a square matrix.
+        /// Swaps entries k and l of the second index, which VisualizeMatrix draws as the rows of
+        /// its picture.
         /// </summary>
         public static void SwapMatrixRows(double[,] mat, int k, int l)
         {

@@ -485,8 +485,8 @@ namespace SmartArrangement
         {
             Proxy proxy = this;
 
-            // Truncation is dropped when any axis differs by less than 10% relative between paired
-            // curves. Example: scales 1.0 and 1.15 give 0.15/2.15, about 0.07, which is below the
+            // Truncation is dropped when the x or y scale differs by less than 10% relative between
+            // paired curves. Example: scales 1.0 and 1.15 give 0.15/2.15, about 0.07, which is below the
             // limit.
             double eps = 0.1;
             // Only untransformed-by-handle truncations are reverted; while a handle curve is set

@@ -925,7 +925,7 @@ namespace SmartArrangement
                     m.CreateMesh(meshRecord.Mesh);
                 // A centred copy of each component is written, so the part on screen stays where it
                 // is. SaveMeshInGroups skips this step and keeps the mesh's own coordinates.
-                Mesh centred = new Mesh((double[])m.mesh.VertexPos.Clone(), m.mesh.FaceIndex);
+                Mesh centred = new Mesh(m.mesh);
                 centred.MoveToCenter();
                 centred.Write(sw);
 

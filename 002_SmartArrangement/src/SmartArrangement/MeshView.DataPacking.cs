@@ -1004,7 +1004,7 @@ namespace SmartArrangement
                 // The component mesh is built on demand from the full mesh; a centred copy of it is
                 // written, so the part on screen stays where it is.
                 if (mc.mesh == null) mc.CreateMesh(meshRecord.Mesh);
-                Mesh centred = new Mesh((double[])mc.mesh.VertexPos.Clone(), mc.mesh.FaceIndex);
+                Mesh centred = new Mesh(mc.mesh);
                 centred.MoveToCenter();
                 centred.Write(sw);
 

@@ -497,7 +497,7 @@ namespace SmartArrangement
                 // A recentred copy of the component mesh is written, so the part on screen stays
                 // where it is. The placement is kept separately as node.pos in the graph file, and
                 // LoadSpatialGraphs restores it by translating the loaded mesh by node.pos.
-                Mesh centred = new Mesh((double[])component.mesh.VertexPos.Clone(), component.mesh.FaceIndex);
+                Mesh centred = new Mesh(component.mesh);
                 centred.MoveToCenter();
 
                 centred.Write(sw);

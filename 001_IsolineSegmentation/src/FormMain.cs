@@ -1553,7 +1553,8 @@ namespace IsolineSegmentation
         private void FormMain_Load(object sender, EventArgs e)
         {
             string picDirectory = "D:\\smart_variation_data\\model_images\\";
-            string[] files = Directory.GetFiles(picDirectory, "*.png");
+            // Without the image folder there are no thumbnails, and the form still loads.
+            string[] files = Directory.Exists(picDirectory) ? Directory.GetFiles(picDirectory, "*.png") : new string[0];
 
             List<Image> images = new List<Image>();
             int i = 0;

@@ -37,9 +37,9 @@ namespace ShapeGraph
             constNodes = new List<int>();
             foreach (var node in nodes)
             {
-                // IndexOf returns -1 for a node not in nodeSets, which later gives a negative
-                // parameter index.
-                var n = node; int i = sg.nodeSets.IndexOf(n);
+                // The position of the node's box in boxes: nodes without a box before it are not
+                // counted, as they get no parameters.
+                var n = node; int i = sg.nodeSets.TakeWhile(x => x != n).Count(x => x.meshComponent.boundingBox != null);
                 constNodes.Add(i);
             }
             constPos = pos;
@@ -47,6 +47,7 @@ namespace ShapeGraph
             meshcomponents = new List<MeshComponent>();
             boxes = new List<PolyProxy>();
             symmBoxes = new List<PolyProxy>();
+            groundNodes = new List<int>();
             List<double> paras = new List<double>();
             foreach (var node in sg.nodeSets)
             {
@@ -65,8 +66,8 @@ namespace ShapeGraph
 
             // Residual count, which minlm requires to match exactly the number of rows written by
             // function: 6 per box, 3 per fixed node, 3 per edge, and, in the graph overload, 1 per
-            // ground node. Symmetric pairs add 7 rows each but are not counted; this overload sets
-            // symmBoxes empty, so it adds none.
+            // ground node (this overload has none). Symmetric pairs add 7 rows each but are not
+            // counted; this overload sets symmBoxes empty, so it adds none.
             multivariate = boxes.Count * nParaPerUnit + sg.ingoingEdges.Count * 3 + constPos.Count * 3;
             initialx = paras.ToArray();            
         }
@@ -81,7 +82,7 @@ namespace ShapeGraph
             constNodes = new List<int>();
             foreach (var node in nodes)
             {
-                var n = node; int i = g.graphNodes.IndexOf(n);
+                var n = node; int i = g.graphNodes.TakeWhile(x => x != n).Count(x => x.meshComponent.boundingBox != null);
                 constNodes.Add(i);
             }
             constPos = pos;
@@ -101,13 +102,12 @@ namespace ShapeGraph
                     m.boundingBox.scale = m.boundingBox.points3[6].pos - m.boundingBox.points3[0].pos;
                     paras.AddRange(m.boundingBox.scale.ToArray());
                 }
-                if (n.isgroundcontact)
-                    groundNodes.Add(i);
+                if (n.isgroundcontact && m.boundingBox != null)
+                    groundNodes.Add(boxes.Count - 1);
             }
             symmBoxes = new List<PolyProxy>();
-            // Ground rows are counted here because groundNodes is filled only in this overload.
-            // The other overload leaves groundNodes unset, and function would then fail at its
-            // ground loop.
+            // Ground rows are counted here because groundNodes is filled only in this overload; the
+            // other overload leaves it empty.
             multivariate = boxes.Count * nParaPerUnit + g.graphEdges.Count * 3 + constPos.Count * 3 + groundNodes.Count;
             initialx = paras.ToArray();
         }
@@ -134,10 +134,7 @@ namespace ShapeGraph
             }
             for (int i = 0; i < constNodes.Count; i++)
             {
-                // Indexing with constNodes[i] * 6 assumes that a graph node's index equals its
-                // box's position in boxes. That holds only if every node has a bounding box,
-                // because nodes without one are skipped in Init. IndexOf gives -1 for a node that
-                // is not found, which would make this index negative.
+                // constNodes[i] is the pinned node's position in boxes, as Init counts it.
                 int index = constNodes[i] * 6;
                 funcs[count] = constWeight * (x[index] - constPos[i][0]);
                 funcs[count + 1] = constWeight * (x[index + 1] - constPos[i][1]);
@@ -303,10 +300,6 @@ namespace ShapeGraph
             {
                 PolyProxy box1 = edge.conntectingNodes[0].meshComponent.boundingBox;
                 PolyProxy box2 = edge.conntectingNodes[1].meshComponent.boundingBox;
-                // Unlike function, this resets edge.pos to the midpoint of the two box centers
-                // before projecting. Both functions read edge.pos, so after a call here function
-                // uses the midpoint as well.
-                edge.pos = (box1.center.pos + box2.center.pos) / 2;
                 Vector3d projectedPoint1 = box1.frame.GetPointLocalCoord(edge.pos);//get edge's local position on box1
                 Vector3d projectedPoint2 = box2.frame.GetPointLocalCoord(edge.pos);
                 Vector3d para1 = box1.scale;

@@ -43,10 +43,10 @@ namespace SmartArrangement
         /// </summary>
         public List<List<List<int>>> edgeArray2D = new List<List<List<int>>>(); // a map from a type of edges to all the edges
         /// <summary>
-        /// Length of the per-graph edge-type count array. It stays -1 within this class, and
-        /// allocating an array with a negative length throws.
+        /// Length of the per-graph edge-type count array: one slot per unordered pair of node
+        /// types, the range of ModelGraph.EdgeMap.
         /// </summary>
-        int edgeArray2DCount = -1;
+        int edgeArray2DCount = MAXNODETYPE * (MAXNODETYPE + 1) / 2;
         public List<int> preGroupTypes = new List<int>();
 
         // identify symmetry subgraphs

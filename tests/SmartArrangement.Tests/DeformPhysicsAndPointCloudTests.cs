@@ -99,6 +99,18 @@ namespace SmartArrangement.Tests
                 foreach (MeshComponent leg in new[] { comps[2], comps[3] })
                     Assert.InRange(leg.mesh.MinCoord().y, -0.5003, -0.4999);
                 Assert.InRange(comps[0].mesh.MinCoord().y, -0.3003, -0.2999);
+
+                // a seat body that tips a quarter turn about z turns the seat's mesh with it
+                Vector3d size = comps[0].mesh.MaxCoord() - comps[0].mesh.MinCoord();
+                Jitter.Dynamics.RigidBody seat = app.View.simulator.ComponentBodyMap[comps[0]];
+                Jitter.LinearMath.JMatrix o = seat.Orientation;
+                seat.Orientation = new Jitter.LinearMath.JMatrix { M11 = -o.M12, M12 = o.M11, M13 = o.M13,
+                    M21 = -o.M22, M22 = o.M21, M23 = o.M23, M31 = -o.M32, M32 = o.M31, M33 = o.M33 };
+                app.View.simulator.UpdateComponent();
+                Vector3d turned = comps[0].mesh.MaxCoord() - comps[0].mesh.MinCoord();
+                Assert.Equal(size.y, turned.x, 4);
+                Assert.Equal(size.x, turned.y, 4);
+                Assert.Equal(size.z, turned.z, 4);
             }
             finally
             {

@@ -83,6 +83,8 @@ namespace SmartArrangement
                     RigidBody body = new RigidBody(shape);
                     body.Position = ZConversion.ToJitterVector(proxy.center.pos);
                     body.Orientation = ZConversion.ToJitterMatrix(orientation);
+                    // The starting orientation, from which UpdateComponent measures the turn.
+                    body.Tag = orientation;
                     World.AddBody(body);
                     // Add throws if the same component appears twice in the list.
                     ComponentBodyMap.Add(component, body);
@@ -222,8 +224,8 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// Only the position is applied: the mesh moves by the body position minus its old centre.
-        /// m1 and m3 are built but not used in the transform.
+        /// The mesh is turned about its old centre by the body's turn since BuildScene (m1 times
+        /// the inverse of the starting orientation m3), then moved to the body position.
         /// </summary>
         public void UpdateComponent()
         {
@@ -233,12 +235,12 @@ namespace SmartArrangement
                 RigidBody rb = pair.Value;
                 Matrix4d m1 = ZConversion.JMatrixToMatrix4d(rb.Orientation);
                 Matrix4d m2 = Matrix4d.TranslationMatrix(ZConversion.JVectorToVector3d(rb.Position));
-                Matrix4d m3 = new Matrix4d(comp.proxy.frame.XYZFrame);
+                Matrix4d m3 = new Matrix4d((Matrix3d)rb.Tag);
                 m3[3, 3] = 1.0;
 
                 Matrix4d orgm = Matrix4d.TranslationMatrix(comp.proxy.center.oldpos);
                 Matrix4d reversem = orgm.Inverse();
-                Matrix4d transM = m2*reversem;
+                Matrix4d transM = m2*m1*m3.Inverse()*reversem;
                 comp.TransFromOld(transM);
             }
         }

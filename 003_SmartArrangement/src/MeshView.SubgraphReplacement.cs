@@ -892,7 +892,7 @@ namespace SmartArrangement
 
         /// <summary>
         /// Scales every component about center, together with its bounding box and contacts.
-        /// Nothing happens for an empty list. The contacts are scaled without center.
+        /// Nothing happens for an empty list.
         /// </summary>
         public void ScaleComponent(Vector3d scale, List<MeshComponent> mcs, Vector3d center)
         {
@@ -915,7 +915,7 @@ namespace SmartArrangement
 
                 foreach (Contact p in mc.contacts)
                 {
-                    p.Transform(scaleMatrix);
+                    p.Transform(Matrix4d.TranslationMatrix(center) * scaleMatrix * Matrix4d.TranslationMatrix(new Vector3d() - center));
                 }
 
             }

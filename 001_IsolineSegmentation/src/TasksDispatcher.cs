@@ -50,6 +50,8 @@ namespace IsolineSegmentation
         public void Start()
         {
             workerThread = new Thread(WorkerThreadLoopMethod);
+            // The flag is set before the worker runs, so a Stop that comes at once still ends it.
+            dispatcherIsActive = true;
             workerThread.Start();
         }
 
@@ -97,10 +99,6 @@ namespace IsolineSegmentation
         {
             try
             {
-                // The flag is set on the worker thread. A Stop that arrives before the thread runs
-                // sees false and does nothing.
-                dispatcherIsActive = true;
-
                 int index = 0;
                 while (index < tasksCount && dispatcherIsActive)
                 {

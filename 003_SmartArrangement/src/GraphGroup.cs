@@ -84,9 +84,10 @@ namespace SmartArrangement
         }
 
         /// <summary>
-        /// Stamps each graph and its nodes with their graph index, then sorts node types into
-        /// shared and sub-shared lists. Graph 0's type count defines how many types are checked, so
-        /// every graph needs at least that many type lists.
+        /// Stamps each graph and its nodes with their graph index and keeps its edges by type in
+        /// edgeArray2D, then sorts node types into shared and sub-shared lists. Graph 0's type
+        /// count defines how many types are checked, so every graph needs at least that many type
+        /// lists.
         /// </summary>
         public void ConstructGroup() 
         {            
@@ -99,6 +100,7 @@ namespace SmartArrangement
                 mg.graphIndex = gri;
                 foreach (ModelGraphNode mn in mg.graphNodes)
                     mn.graphIdx = gri;
+                edgeArray2D.Add(mg.edgePairs);
                 gri++;
             }
 

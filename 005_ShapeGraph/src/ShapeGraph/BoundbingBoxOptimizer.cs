@@ -34,14 +34,6 @@ namespace ShapeGraph
         public void Init(Subgraph sg, List<ModelGraphNode> nodes, List<Vector3d> pos)
         {
             edges = sg.ingoingEdges;
-            constNodes = new List<int>();
-            foreach (var node in nodes)
-            {
-                // The position of the node's box in boxes: nodes without a box before it are not
-                // counted, as they get no parameters.
-                var n = node; int i = sg.nodeSets.TakeWhile(x => x != n).Count(x => x.meshComponent.boundingBox != null);
-                constNodes.Add(i);
-            }
             constPos = pos;
 
             meshcomponents = new List<MeshComponent>();
@@ -63,6 +55,14 @@ namespace ShapeGraph
                     paras.AddRange(m.boundingBox.scale.ToArray());
                 }
             }
+            // A pinned node is found by its box, as the edges are, since only nodes with a box
+            // get parameters.
+            constNodes = new List<int>();
+            foreach (var node in nodes)
+            {
+                var n = node; int i = boxes.IndexOf(n.meshComponent.boundingBox);
+                constNodes.Add(i);
+            }
 
             // Residual count, which minlm requires to match exactly the number of rows written by
             // function: 6 per box, 3 per fixed node, 3 per edge, and, in the graph overload, 1 per
@@ -79,12 +79,6 @@ namespace ShapeGraph
         public void Init(ModelGraph g, List<ModelGraphNode> nodes, List<Vector3d> pos)
         {
             edges = g.graphEdges;
-            constNodes = new List<int>();
-            foreach (var node in nodes)
-            {
-                var n = node; int i = g.graphNodes.TakeWhile(x => x != n).Count(x => x.meshComponent.boundingBox != null);
-                constNodes.Add(i);
-            }
             constPos = pos;
 
             meshcomponents = new List<MeshComponent>();
@@ -104,6 +98,12 @@ namespace ShapeGraph
                 }
                 if (n.isgroundcontact && m.boundingBox != null)
                     groundNodes.Add(boxes.Count - 1);
+            }
+            constNodes = new List<int>();
+            foreach (var node in nodes)
+            {
+                var n = node; int i = boxes.IndexOf(n.meshComponent.boundingBox);
+                constNodes.Add(i);
             }
             symmBoxes = new List<PolyProxy>();
             // Ground rows are counted here because groundNodes is filled only in this overload; the
@@ -134,7 +134,7 @@ namespace ShapeGraph
             }
             for (int i = 0; i < constNodes.Count; i++)
             {
-                // constNodes[i] is the pinned node's position in boxes, as Init counts it.
+                // constNodes[i] is the pinned node's box's position in boxes.
                 int index = constNodes[i] * 6;
                 funcs[count] = constWeight * (x[index] - constPos[i][0]);
                 funcs[count + 1] = constWeight * (x[index + 1] - constPos[i][1]);
